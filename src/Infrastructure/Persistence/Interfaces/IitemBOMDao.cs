@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using Ralvenor.Infrastructure.Models;
+
+namespace Ralvenor.Infrastructure.Persistence.Interfaces
+{
+    /// <summary>
+    /// Bill-of-materials lines are fetched by parent item code and changed by their int id.
+    /// </summary>
+    public interface IitemBOMDao
+    {
+        List<ItemBOM> GetItemBOM(string parentItemCode);
+        int InsertItemBOM(ItemBOM bom);
+        void UpdateItemBOM(ItemBOM bom);
+        void DeleteItemBOM(int itemBOMId);
+    }
+}

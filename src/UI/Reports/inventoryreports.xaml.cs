@@ -1,0 +1,36 @@
+using System.Windows;
+using System.Windows.Controls;
+using Ralvenor.Helpers;
+
+namespace Ralvenor.UI.Reports
+{
+    public partial class InventoryReports : UserControl
+    {
+        public InventoryReports()
+        {
+            InitializeComponent();
+        }
+        
+        private void btnReportInventory_Click(object sender, RoutedEventArgs e)
+        {
+  
+            var report = new ReportManager();
+            string reportPath = @"C:\Proyectos\Alphabet\Ralvenor\bin\Debug\reports\inventory.frx";
+            
+     
+
+        }
+        
+        /// <summary>
+        /// Both the item report button and the item listing button are wired to this handler, so a
+        /// change here affects both.
+        /// </summary>
+        private void btnReportItems_Click(object sender, RoutedEventArgs e)
+        {
+            var report = new ReportManager();
+            string reportPath = @"C:\Proyectos\Alphabet\Ralvenor\bin\Debug\reports\items.frx";
+            
+         
+        }
+    }
+}
