@@ -112,13 +112,13 @@ namespace Ralvenor.Helpers
             }
         }
 
-        public object ExecuteObject<T>(string connection_str, string query, object parameters = null, bool returnList = false) where T : class, new()
+        public dynamic ExecuteObject<T>(string connection_str, string query, object parameters = null, bool first = false) where T : class, new()
         {
             using (var conn = new SqlConnection(connection_str))
             {
                 conn.Open();
 
-                if (returnList)
+                if (first)
                 {
                     return conn.Query<T>(query, parameters, commandTimeout: null, buffered: true).ToList();
                 }

@@ -49,7 +49,7 @@ namespace Ralvenor.Infrastructure.Services
                 // Landscape A4 page with 36 pt left and right margins and 40 pt top and bottom
                 // margins. The later SetPageSize calls in the Gantt section only affect pages
                 // started after them.
-                var doc = new Document(PageSize.A4.Rotate(), 36, 36, 40, 40);
+                var doc = new iTextSharp.text.Document(PageSize.A4.Rotate(), 36, 36, 40, 40);
                 var writer = PdfWriter.GetInstance(doc, fs);
                 // The page event gets the reporting range and method so every page can carry them;
                 // this must be set before Open so the first page also gets it.
@@ -85,7 +85,7 @@ namespace Ralvenor.Infrastructure.Services
             return path;
         }
 
-        private void AddOrdersReport(Document doc, List<PlanningOrder> orders, DateTime from, DateTime to)
+        private void AddOrdersReport(iTextSharp.text.Document doc, List<PlanningOrder> orders, DateTime from, DateTime to)
         {
             AddSectionTitle(doc, "1. Órdenes de Producción", $"{orders.Count} órdenes · {from:dd/MM/yyyy} — {to:dd/MM/yyyy}");
             var summary = new PdfPTable(3) { WidthPercentage = 50, HorizontalAlignment = Element.ALIGN_LEFT };
@@ -114,7 +114,7 @@ namespace Ralvenor.Infrastructure.Services
             doc.Add(table);
         }
 
-        private void AddMaterialsReport(Document doc, List<PlanningMaterialLine> materials, List<PlanningOrder> orders)
+        private void AddMaterialsReport(iTextSharp.text.Document doc, List<PlanningMaterialLine> materials, List<PlanningOrder> orders)
         {
             AddSectionTitle(doc, "2. Resumen de Materiales", $"{materials.Select(m => m.MaterialCode).Distinct().Count()} materiales únicos");
             foreach (var grp in materials.GroupBy(m => m.OrderCode))
@@ -146,7 +146,7 @@ namespace Ralvenor.Infrastructure.Services
         /// header and that order's material lines, or a placeholder row when the order has no
         /// materials.
         /// </summary>
-        private void AddUnifiedProductionReport(Document doc, List<PlanningOrder> orders, List<PlanningMaterialLine> materials, DateTime from, DateTime to)
+        private void AddUnifiedProductionReport(iTextSharp.text.Document doc, List<PlanningOrder> orders, List<PlanningMaterialLine> materials, DateTime from, DateTime to)
         {
             AddSectionTitle(doc, "1. Plan Maestro de Producción", $"{orders.Count} órdenes activas del {from:dd/MM} al {to:dd/MM}");
 
@@ -222,7 +222,7 @@ namespace Ralvenor.Infrastructure.Services
         /// Section 3: a day-by-day grid with one row per task, coloured by order. Non-working days
         /// are shaded across every row.
         /// </summary>
-        private void AddGanttReport(Document doc, List<PlanningGanttTask> tasks, List<PlanningOrder> orders, Dictionary<DateTime, NonWorkDay> nwdSet)
+        private void AddGanttReport(iTextSharp.text.Document doc, List<PlanningGanttTask> tasks, List<PlanningOrder> orders, Dictionary<DateTime, NonWorkDay> nwdSet)
         {
             // With no tasks the whole section is skipped, including its title and the page-size
             // reset at the end. The next section then stays on the current page layout.
@@ -364,7 +364,7 @@ namespace Ralvenor.Infrastructure.Services
             doc.SetPageSize(PageSize.A4);
         }
 
-        private void AddGanttReportBak(Document doc, List<PlanningGanttTask> tasks, List<PlanningOrder> orders, Dictionary<DateTime, NonWorkDay> nwdSet)
+        private void AddGanttReportBak(iTextSharp.text.Document doc, List<PlanningGanttTask> tasks, List<PlanningOrder> orders, Dictionary<DateTime, NonWorkDay> nwdSet)
         {
             AddSectionTitle(doc, "3. Diagrama de Gantt", $"{tasks.Count} tareas");
             if (tasks.Count == 0) { doc.Add(new Paragraph("Sin rutas.", _normalFont)); return; }
@@ -539,7 +539,7 @@ namespace Ralvenor.Infrastructure.Services
         /// Section 4: for each order, its steps with total minutes, number of lots and time window,
         /// followed by an order total and an on-time flag.
         /// </summary>
-        private void AddRecipeReport(Document doc, List<PlanningGanttTask> tasks, List<PlanningOrder> orders)
+        private void AddRecipeReport(iTextSharp.text.Document doc, List<PlanningGanttTask> tasks, List<PlanningOrder> orders)
         {
             AddSectionTitle(doc, "4. Desglose de Cálculo por Orden", "Tipo de proceso, fórmula, duración y horario");
             // Orders follow the order their first task appears in the task list, not delivery
@@ -646,7 +646,7 @@ namespace Ralvenor.Infrastructure.Services
             }
         }
 
-        private void AddRecipeReportBak(Document doc, List<PlanningGanttTask> tasks, List<PlanningOrder> orders)
+        private void AddRecipeReportBak(iTextSharp.text.Document doc, List<PlanningGanttTask> tasks, List<PlanningOrder> orders)
         {
             AddSectionTitle(doc, "4. Desglose de Cálculo por Orden", "Tipo de proceso, fórmula, duración y horario");
             foreach (var group in tasks.GroupBy(t => t.OrderCode))
@@ -783,7 +783,7 @@ namespace Ralvenor.Infrastructure.Services
         /// Adds a title, an optional subtitle (skipped when null or empty), and a 2 pt blue rule
         /// drawn as a fixed-height table cell.
         /// </summary>
-        private void AddSectionTitle(Document d, string t, string s)
+        private void AddSectionTitle(iTextSharp.text.Document d, string t, string s)
         {
             d.Add(new Paragraph(t, _sectionFont) { SpacingBefore = 4 });
             if (!string.IsNullOrEmpty(s)) d.Add(new Paragraph(s, _subtitleFont) { SpacingAfter = 10 });
@@ -854,7 +854,7 @@ namespace Ralvenor.Infrastructure.Services
         /// Row striping switches between StepBg and White, and StepBg is the same tone as
         /// TableHeader.
         /// </summary>
-        private static readonly BaseColor White = BaseColor.WHITE;
+        private static readonly BaseColor White = BaseColor.White;
         private static readonly BaseColor StepBg = new BaseColor(248, 250, 252);
         private static readonly BaseColor FormulaBlue = new BaseColor(30, 64, 175);
         private static readonly BaseColor HolidayBg = new BaseColor(254, 226, 226);

@@ -8,7 +8,6 @@ using Ralvenor.Helpers;
 using Ralvenor.Infrastructure.Models;
 using Ralvenor.Infrastructure.Repository.Implementation;
 using Ralvenor.Infrastructure.Persistence.Implementation;
-using Ralvenor.Infrastructure.Context;
 
 namespace Ralvenor.Infrastructure.Services
 {

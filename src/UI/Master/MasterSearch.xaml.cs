@@ -12,7 +12,6 @@ using Ralvenor.Infrastructure.Persistence.Implementation;
 using Ralvenor.Infrastructure.Repository.Implementation;
 using Ralvenor.Infrastructure.Services;
 using Ralvenor.Infrastructure.Persistence;
-using Ralvenor.Infrastructure.Services.Implementation;
 
 
 namespace Ralvenor.UI.Master

@@ -585,7 +585,7 @@ namespace Ralvenor.UI.Master
             {
                 case 0: return "LOTE_FIJO";
                 case 1: return "POR_UNIDAD";
-                case 2: return "LOTE_VAR";
+                case 2: return "LOTE_VARIABLE";
                 default: return "POR_UNIDAD";
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Ralvenor.Infrastructure.Repositories;
 using Ralvenor.Infrastructure.Services;
 
 namespace Ralvenor.UI.Purchases

@@ -89,6 +89,13 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
             return result;
         }
 
+        public List<Step> GetSteps(int routeId)
+        {
+            return _dbOps.ExecuteList<Step>(_connStr, @"SELECT s.* FROM Delta.Steps s
+                INNER JOIN Delta.RouteSteps rs ON rs.StepId = s.Id
+                WHERE rs.RouteId = @id ORDER BY rs.Sequence", new { id = routeId });
+        }
+
         public List<Step> GetAllSteps()
         {
             List<Step> result = new List<Step>();

@@ -18,6 +18,8 @@ namespace Ralvenor.Infrastructure.Repository.Implementation
         public List<Items> FindAll() => _dao.FindAll();
         public Items FindById(string id) => _dao.FindById(id);
         public List<Items> FindByName(string name) => _dao.FindByName(name);
+        public List<Items> FindByNameMaterials(string name) => _dao.FindByNameMaterials(name);
+        public List<Items> FindByNameFinishedProduct(string name) => _dao.FindByNameFinishedProduct(name);
 
         /// <summary>
         /// The quantity for the item comes from the DAO as a single decimal, with no warehouse

@@ -1,0 +1,7 @@
+namespace Ralvenor.Helpers
+{
+    public interface IFileReader
+    {
+        string ReadTextFromFile(string path);
+    }
+}

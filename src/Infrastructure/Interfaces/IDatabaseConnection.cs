@@ -1,0 +1,16 @@
+using System.Data;
+using System.Data.SqlClient;
+using Ralvenor.Infrastructure.Models;
+
+namespace Ralvenor.Infrastructure.Interfaces
+{
+    public interface IDatabaseConnection
+    {
+        bool SaveConnectionSql(ConnecctionSQL conn);
+        string GetSQLConnectionString();
+        string GetRTMConnectionString();
+        SqlConnection GetSQLConnection();
+        DataTable ExecuteQuery(string sqlQuery);
+        int ExecuteNonQuery(string sqlQuery);
+    }
+}

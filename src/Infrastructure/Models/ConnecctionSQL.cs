@@ -1,0 +1,13 @@
+namespace Ralvenor.Infrastructure.Models
+{
+    /// <summary>
+    /// Datos de conexión que se guardan en conex.txt.
+    /// </summary>
+    public class ConnecctionSQL
+    {
+        public string Server { get; set; }
+        public string Database { get; set; }
+        public string User { get; set; }
+        public string Password { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralvenor.Infrastructure.Models
+{
+    public enum NonWorkDayType
+    {
+        Holiday,
+        Weekend,
+        Maintenance
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralvenor.Infrastructure.Models
+{
+    /// <summary>
+    /// Paso de una ruta leído junto al paso del catálogo.
+    /// </summary>
+    public class RouteStepDetail
+    {
+    }
+}
