@@ -26,6 +26,11 @@ namespace Ralvenor.Infrastructure.Services
             return _repo.FindById(id);
         }
 
+        public void AddCustomer(Customers customer)
+        {
+            _repo.Insert(customer);
+        }
+
         public List<Customers> GetCustomersByName(string name)
         {
             return _repo.FindByName(name);
