@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Ralvenor.Helpers;
 using Ralvenor.Infrastructure.Interfaces;
 using Ralvenor.Infrastructure.Interfaces.Impl;
+using Ralvenor.UI.Master;
 
 namespace Ralvenor
 {
@@ -25,7 +26,17 @@ namespace Ralvenor
         {
             InitializeComponent();
             _navigation = new NavigationService(this, MainContent);
-            _dialogs = new Dictionary<string, Action>();
+            _dialogs = new Dictionary<string, Action>
+            {
+                ["ITEMS"] = () => _navigation.ShowDialog<ItemsView>("Create", "", null, "Todos"),
+                ["ROUTES"] = () => _navigation.ShowDialog<RoutesView>(),
+                ["STEPS"] = () => _navigation.ShowDialog<StepsView>(),
+                ["PROVIDERS"] = () => _navigation.ShowDialog<ProviderView>(),
+                ["USERS"] = () => _navigation.ShowDialog<UserRolesView>(),
+                ["FACTOR"] = () => _navigation.ShowDialog<FactorView>(),
+                ["RESOURCES"] = () => _navigation.ShowDialog<ResourcesView>(),
+                ["OPERATORS"] = () => _navigation.ShowDialog<OperatorsView>(),
+            };
 
             IMenuService menuService = new MenuService(new FileReader(), new DatabaseOperations(), new DataBaseConnection());
             string user = menuService.GetCurrentUser();

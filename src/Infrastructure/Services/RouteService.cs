@@ -47,7 +47,7 @@ namespace Ralvenor.Infrastructure.Services
 
         public void DeleteRoute(int id)
         {
-            _repo.GetAllRoutes();
+            _repo.DeleteRoute(id);
         }
     }
 }

@@ -332,6 +332,8 @@ namespace Ralvenor.UI.Master
         }
 
 
+        private void btnSeleccionar_Click(object sender, RoutedEventArgs e) => dgMaster_MouseDoubleClick(sender, null);
+
         private void SetItemValue(string code, string description)
         {
             // A callback that does not implement IitemsSearch receives nothing, but the window

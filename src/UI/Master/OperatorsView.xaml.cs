@@ -9,6 +9,7 @@ namespace Ralvenor.UI.Master
         {
             // Named controls declared in the XAML stay null until this returns.
             InitializeComponent();
+            new ResourcesEditor(this, "Operators");
         }
     }
 }

@@ -11,7 +11,7 @@ using System.Linq;
 namespace Ralvenor.UI.Master
 {
     /// <summary>
-    /// Row of the Resources table; Id is the identity key for update and delete, and Code is not
+    /// Row of the Resources or Operators table; Id is the identity key for update and delete, and Code is not
     /// checked for uniqueness here.
     /// </summary>
     public class Resource
@@ -24,6 +24,24 @@ namespace Ralvenor.UI.Master
 
     public partial class ResourcesView : Window
     {
+        public ResourcesView()
+        {
+            InitializeComponent();
+            new ResourcesEditor(this, "Resources");
+        }
+    }
+
+    /// <summary>
+    /// Behaviour of ResourcesView and OperatorsView, whose XAML name the same controls, on the rows
+    /// (code, description, active) of the table given.
+    /// </summary>
+    public class ResourcesEditor
+    {
+        private readonly string _table;
+        private readonly DataGrid dgOperarios;
+        private readonly TextBox txtSearch, txtCodigo, txtDescripcion;
+        private readonly CheckBox cbActivo;
+        private readonly Button btnSearch, btnCrear, btnModificar, btnBorrar, btnGuardar;
         private ObservableCollection<Resource> _resourcesList;
         private Resource _selectedResource;
         private readonly string _connectionString;
@@ -39,9 +57,19 @@ namespace Ralvenor.UI.Master
         private DataBaseConnection dbCnn = new DataBaseConnection();
 
 
-        public ResourcesView()
+        public ResourcesEditor(Window window, string table)
         {
-            InitializeComponent();
+            _table = table;
+            dgOperarios = (DataGrid)window.FindName("dgOperarios");
+            txtSearch = (TextBox)window.FindName("txtSearch");
+            txtCodigo = (TextBox)window.FindName("txtCodigo");
+            txtDescripcion = (TextBox)window.FindName("txtDescripcion");
+            cbActivo = (CheckBox)window.FindName("cbActivo");
+            btnSearch = (Button)window.FindName("btnSearch");
+            btnCrear = (Button)window.FindName("btnCrear");
+            btnModificar = (Button)window.FindName("btnModificar");
+            btnBorrar = (Button)window.FindName("btnBorrar");
+            btnGuardar = (Button)window.FindName("btnGuardar");
 
             _connectionString = dbCnn.GetSQLConnectionString(); ;
 
@@ -70,7 +98,7 @@ namespace Ralvenor.UI.Master
 
             using (SqlConnection conn = new SqlConnection(_connectionString))
             {
-                string query = "SELECT Id, Code, Description, Active FROM Resources ORDER BY Code";
+                string query = $"SELECT Id, Code, Description, Active FROM {_table} ORDER BY Code";
                 SqlCommand cmd = new SqlCommand(query, conn);
                 conn.Open();
                 // GetString and GetBoolean throw on NULL, so Code, Description and Active must
@@ -187,7 +215,7 @@ namespace Ralvenor.UI.Master
         {
             using (SqlConnection conn = new SqlConnection(_connectionString))
             {
-                string query = "DELETE FROM Resources WHERE Id = @Id";
+                string query = $"DELETE FROM {_table} WHERE Id = @Id";
                 SqlCommand cmd = new SqlCommand(query, conn);
                 cmd.Parameters.AddWithValue("@Id", id);
                 conn.Open();
@@ -275,7 +303,7 @@ namespace Ralvenor.UI.Master
         {
             using (SqlConnection conn = new SqlConnection(_connectionString))
             {
-                string query = @"INSERT INTO Resources (Code, Description, Active, FechaCreacion)
+                string query = $@"INSERT INTO {_table} (Code, Description, Active, FechaCreacion)
                                  VALUES (@Code, @Description, @Active, GETDATE());
                                  SELECT SCOPE_IDENTITY();";
                 SqlCommand cmd = new SqlCommand(query, conn);
@@ -292,7 +320,7 @@ namespace Ralvenor.UI.Master
         {
             using (SqlConnection conn = new SqlConnection(_connectionString))
             {
-                string query = @"UPDATE Resources SET
+                string query = $@"UPDATE {_table} SET
                                     Code = @Code,
                                     Description = @Description,
                                     Active = @Active,

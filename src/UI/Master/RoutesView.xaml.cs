@@ -297,8 +297,6 @@ namespace Ralvenor.UI.Master
 
                 if (result == MessageBoxResult.Yes)
                 {
-                    // Only the route is deleted here; the confirmation text tells the user its
-                    // steps go with it.
                     routeService.DeleteRoute(_currentRoute.RouteId);
                     MessageBox.Show("Ruta eliminada correctamente", "Éxito",
                         MessageBoxButton.OK, MessageBoxImage.Information);

@@ -535,7 +535,8 @@ namespace Ralvenor.UI.Master
             }
             else
             {
-                // Actualizar producto existente
+                // Actualizar producto existente; UpdateItems también escribe el costo, que este formulario no edita.
+                item.Cost = service.GetItemsById(item.Code).Cost;
                 if (service.UpdateItems(item))
                 {
                     // Guardar Materials (Modo Update)
@@ -959,7 +960,7 @@ namespace Ralvenor.UI.Master
             {
                 case "LOTE_FIJO": return "Lote Fijo";
                 case "POR_UNIDAD": return "Por Unidad";
-                case "LOTE_VAR": return "Lote Variable";
+                case "LOTE_VARIABLE": return "Lote Variable";
                 default: return processType;
             }
         }

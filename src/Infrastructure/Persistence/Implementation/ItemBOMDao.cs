@@ -62,19 +62,19 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
             // Sequence and ItemBOMId are left out of the insert and get whatever values the table
             // supplies.
-            int result = _dbOps.ExecuteNonQuery(_connStr, @" 
+            int result = _dbOps.ExecuteScalar<int>(_connStr, @" 
                         INSERT INTO [Delta].ProductBillOfMaterials 
                         (ParentItemCode, ComponentItemCode, Quantity, 
                          Unit, Scrap, Notes, IsActive)
                         VALUES (@parentItemCode, @componentItemCode,
                                 @quantity, @unit, @scrap, @notes, @isActive
-                                ) ", new
+                                ); SELECT CAST(SCOPE_IDENTITY() AS INT);", new
                         {
                             parentItemCode = bom.ParentItemCode,
                             componentItemCode = bom.ComponentItemCode,
                             quantity = bom.Quantity,
                             unit = bom.Unit,
-                            scrap = bom.Quantity,
+                            scrap = bom.Scrap,
                             notes = bom.Notes,
                             isActive
                         });

@@ -42,13 +42,13 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
             var isActive = r.IsActive == true ? 1 : 0;
 
             // CreatedDate is set by the server with GETDATE, not taken from the object.
-            int result = _dbOps.ExecuteNonQuery(_connStr, @"INSERT INTO Delta.Routes ([RouteCode], [ItemCode],
+            int result = _dbOps.ExecuteScalar<int>(_connStr, @"INSERT INTO Delta.Routes ([RouteCode], [ItemCode],
                 [ItemDescription], [Description], [IsActive], [TotalSteps], 
                 [TotalTimeMinutes], [CreatedDate], [CreatedBy], 
                  [Notes]) 
                 VALUES ( @RouteCode, @ItemCode, @ItemDescription, @Description,
                 @isActive, @TotalSteps, @TotalTimeMinutes, GETDATE(),
-                @CreatedBy, @Notes)", new
+                @CreatedBy, @Notes); SELECT CAST(SCOPE_IDENTITY() AS INT);", new
                 {
                     r.RouteCode,
                     r.ItemCode,
@@ -75,6 +75,14 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         public void UpdateRoute(Route route)
         {
             _dbOps.UpdateObject(_connStr, "Delta.Routes",route);
+        }
+
+        /// <summary>
+        /// The route's steps go with it, as RoutesView tells the user before deleting.
+        /// </summary>
+        public void DeleteRoute(int routeId)
+        {
+            _dbOps.ExecuteNonQuery(_connStr, "DELETE FROM Delta.RouteSteps WHERE RouteId = @id; DELETE FROM Delta.Routes WHERE RouteId = @id", new { id = routeId });
         }
 
 

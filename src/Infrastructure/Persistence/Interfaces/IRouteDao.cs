@@ -4,7 +4,7 @@ using Ralvenor.Models;
 namespace Ralvenor.Infrastructure.Persistence.Interfaces
 {
     /// <summary>
-    /// Route data-access contract; routes have no delete operation here.
+    /// Route data-access contract.
     /// </summary>
     public interface IRouteDao
     {
@@ -16,6 +16,7 @@ namespace Ralvenor.Infrastructure.Persistence.Interfaces
         /// </summary>
         int InsertRoute(Route route);
         void UpdateRoute(Route route);
+        void DeleteRoute(int routeId);
 
     }
 }

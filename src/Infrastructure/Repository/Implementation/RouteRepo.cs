@@ -15,5 +15,6 @@ namespace Ralvenor.Infrastructure.Repository.Implementation
         public List<Route> SearchRoutes(string searchTerm) => _dao.SearchRoutes(searchTerm);
         public int InsertRoute(Route route) => _dao.InsertRoute(route);
         public void UpdateRoute(Route route) => _dao.UpdateRoute(route);
+        public void DeleteRoute(int routeId) => _dao.DeleteRoute(routeId);
     }
 }

@@ -4,7 +4,7 @@ using Ralvenor.Models;
 namespace Ralvenor.Infrastructure.Repository.Interfaces
 {
     /// <summary>
-    /// Repository form of the route contract; it has no delete.
+    /// Repository form of the route contract.
     /// </summary>
     public interface IRoute
     {
@@ -13,6 +13,7 @@ namespace Ralvenor.Infrastructure.Repository.Interfaces
         List<Route> SearchRoutes(string searchTerm);
         int InsertRoute(Route route);
         void UpdateRoute(Route route);
+        void DeleteRoute(int routeId);
 
     }
 }
