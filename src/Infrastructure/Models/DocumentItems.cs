@@ -8,6 +8,8 @@ namespace Ralvenor.Infrastructure.Models
         public string DocumentNumber { get; set; }
         public string Type { get; set; }
         public string Code { get; set; }
+        // Cuarta propiedad: VerifyQuantitiesView edita la cuarta columna generada (Columns[3]).
+        public decimal Quantity { get; set; }
         public int Id { get; set; }
         public string Descrip1 { get; set; }
         public string Descrip2 { get; set; }
@@ -21,7 +23,6 @@ namespace Ralvenor.Infrastructure.Models
         public string Descrip10 { get; set; }
         public decimal Cost { get; set; }
         public decimal Price { get; set; }
-        public decimal Quantity { get; set; }
         public decimal ClosedQuantity { get; set; }
         public decimal OriginalQuantity { get; set; }
         public bool IsService { get; set; }

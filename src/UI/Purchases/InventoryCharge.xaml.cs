@@ -120,6 +120,19 @@ namespace Ralvenor.UI.Purchases
             _originalType = type;
             user = _fileReader.ReadTextFromFile("conf.txt");
 
+            // Parámetros de impresión de la estación: mismo archivo y claves que TotalOrder.ReadConfig.
+            var st = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            if (System.IO.File.Exists("Station.txt"))
+                foreach (var l in System.IO.File.ReadAllLines("Station.txt").Where(l => l.Contains('=')))
+                    st[l.Substring(0, l.IndexOf('=')).Trim()] = l.Substring(l.IndexOf('=') + 1).Trim();
+            _formatPo = st.GetValueOrDefault(KeyFormatProductionOrder);
+            _formatDischarge = st.GetValueOrDefault(KeyFormatDischarge);
+            _poScreen = "Screen".Equals(st.GetValueOrDefault(KeyProductionOrderPrintMode), StringComparison.OrdinalIgnoreCase);
+            _DischargeScreen = "Screen".Equals(st.GetValueOrDefault(KeyDischargePrintMode), StringComparison.OrdinalIgnoreCase);
+            _defaultPrinter = st.GetValueOrDefault(KeyDefaultPrinter);
+            _poPrinter = st.GetValueOrDefault(KeyProductionOrderPrinter);
+            _dischargePrinter = st.GetValueOrDefault(KeyDischargePrinter);
+
             dbCnn = new DataBaseConnection();
             ConnStr = dbCnn.GetSQLConnectionString();
 
@@ -952,11 +965,9 @@ namespace Ralvenor.UI.Purchases
                         return;
                     }
 
-                    // Printing runs even when the user declines the confirmation or the insert
-                    // fails. It also runs after a successful Clear, which has already loaded the
-                    // next correlative, so the document is rebuilt from the cleared screen.
+                    // ProcessDischarge prints the saved discharge itself, before Clear loads the
+                    // next correlative.
                     ProcessDischarge();
-                    printDoc(GetDocument());
                 }
                 else
                 {
@@ -1059,6 +1070,7 @@ namespace Ralvenor.UI.Purchases
                 {
                     MessageBox.Show("Descargo procesado exitosamente.", "Éxito",
                         MessageBoxButton.OK, MessageBoxImage.Information);
+                    printDoc(doc);
 
                     // Limpiar después de procesar
                     Clear();

@@ -128,6 +128,10 @@ namespace Ralvenor.UI.Purchases
                 var item = _itemsService.GetItemsById(_itemCode);
                 if (item != null)
                 {
+                    // Los precios con impuesto se llenan por los TextChanged de estas cajas.
+                    txtPrecio1.Text = item.Price1.ToString("F2");
+                    txtPrecio2.Text = item.Price2.ToString("F2");
+                    txtPrecio3.Text = item.Price3.ToString("F2");
                 }
             }
             catch (Exception ex)
