@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Ralvenor.Helpers;
 using Ralvenor.Infrastructure.Interfaces;
 using Ralvenor.Infrastructure.Interfaces.Impl;
+using Ralvenor.UI.Reports;
 
 namespace Ralvenor
 {
@@ -25,7 +26,12 @@ namespace Ralvenor
         {
             InitializeComponent();
             _navigation = new NavigationService(this, MainContent);
-            _dialogs = new Dictionary<string, Action>();
+            _dialogs = new Dictionary<string, Action>
+            {
+                // InventoryReports es un UserControl: se muestra en una ventana de diálogo.
+                ["INVREP"] = () => new Window { Title = "Reportes de inventario", Content = new InventoryReports(), Owner = this,
+                    SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog()
+            };
 
             IMenuService menuService = new MenuService(new FileReader(), new DatabaseOperations(), new DataBaseConnection());
             string user = menuService.GetCurrentUser();

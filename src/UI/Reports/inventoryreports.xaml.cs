@@ -16,6 +16,7 @@ namespace Ralvenor.UI.Reports
   
             var report = new ReportManager();
             string reportPath = @"C:\Proyectos\Alphabet\Ralvenor\bin\Debug\reports\inventory.frx";
+            report.ShowReportParameters(reportPath, "Reporte de inventario", "");
             
      
 
@@ -29,6 +30,7 @@ namespace Ralvenor.UI.Reports
         {
             var report = new ReportManager();
             string reportPath = @"C:\Proyectos\Alphabet\Ralvenor\bin\Debug\reports\items.frx";
+            report.ShowReportParameters(reportPath, "Reporte de artículos", "");
             
          
         }
