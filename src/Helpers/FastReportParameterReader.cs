@@ -19,6 +19,7 @@ namespace Ralvenor.Helpers
         private static readonly (string[] Words, ParameterControlType Type)[] _controlRules =
         {
             (new[] { "FECHA", "DATE" }, ParameterControlType.DatePicker),
+            (new[] { "ESTADO", "STATUS", "TIPO", "TYPE", "CATEGORIA", "CATEGORY" }, ParameterControlType.ComboBox),
             (new[] { "ALMACEN", "DEPOSITO", "WAREHOUSE" }, ParameterControlType.SearchWarehouse),
             (new[] { "CLIENT", "CUSTOMER" }, ParameterControlType.SearchClient),
             (new[] { "PRODUCTO", "ARTICULO", "ITEM", "PRODUCT" }, ParameterControlType.SearchProduct),
@@ -28,7 +29,6 @@ namespace Ralvenor.Helpers
             (new[] { "INSTANCIA", "INSTANCE" }, ParameterControlType.SearchInstance),
             (new[] { "USUARIO", "USER" }, ParameterControlType.SearchUser),
             (new[] { "REF" }, ParameterControlType.SearchRef),
-            (new[] { "ESTADO", "STATUS", "TIPO", "TYPE", "CATEGORIA", "CATEGORY" }, ParameterControlType.ComboBox),
             (new[] { "INCLUIR", "MOSTRAR", "INCLUDE", "SHOW" }, ParameterControlType.CheckBox),
             (new[] { "BUSCAR", "SEARCH" }, ParameterControlType.Search)
         };
