@@ -340,9 +340,9 @@ namespace Ralvenor.Database.Migration
                 if (maxLength.HasValue && maxLength.Value > 0)
                     return $"{baseType}({maxLength.Value})";
 
-                // With no usable length, the text keeps its own parentheses. For example,
-                // "decimal(18,2)" stays as written, while the database reports plain "decimal".
-                return type;
+                // With no usable length, only the base name is compared, because the database
+                // reports "decimal(18,2)" as plain "decimal" with no length.
+                return baseType;
             }
 
             if ((type == "varchar" || type == "nvarchar" || type == "char" || type == "nchar") &&

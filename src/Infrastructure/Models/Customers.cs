@@ -9,7 +9,7 @@ namespace Ralvenor.Infrastructure.Models
     [Table("Customers")]
     public class Customers
     {
-        [Key, MaxLength(50)] public string CustomerCode { get; set; }
+        [Key, Required, MaxLength(50)] public string CustomerCode { get; set; }
         public string Name { get; set; }
         public string Address { get; set; }
         public string Phone { get; set; }

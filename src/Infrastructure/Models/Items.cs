@@ -9,7 +9,7 @@ namespace Ralvenor.Infrastructure.Models
     [Table("Items")]
     public class Items
     {
-        [Key, MaxLength(50)] public string Code { get; set; }
+        [Key, Required, MaxLength(50)] public string Code { get; set; }
         public string Description { get; set; }
         public string Description2 { get; set; }
         public string Description3 { get; set; }

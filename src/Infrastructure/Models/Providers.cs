@@ -9,7 +9,7 @@ namespace Ralvenor.Infrastructure.Models
     [Table("Providers")]
     public class Providers
     {
-        [Key, MaxLength(50)] public string ProviderCode { get; set; }
+        [Key, Required, MaxLength(50)] public string ProviderCode { get; set; }
         public string Rif { get; set; }
         public string Name { get; set; }
         public string Address { get; set; }

@@ -9,8 +9,8 @@ namespace Ralvenor.Infrastructure.Models
     [Table("Inventory")]
     public class QuantitiesItems
     {
-        [Key, MaxLength(50)] public string ItemCode { get; set; }
-        [Key, MaxLength(50)] public string WarehouseCode { get; set; }
+        [Key, Required, MaxLength(50)] public string ItemCode { get; set; }
+        [Key, Required, MaxLength(50)] public string WarehouseCode { get; set; }
         public string WarehouseName { get; set; }
         public decimal Quantity { get; set; }
         public decimal ReservedQuantity { get; set; }

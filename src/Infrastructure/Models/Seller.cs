@@ -9,7 +9,7 @@ namespace Ralvenor.Infrastructure.Models
     [Table("Sellers")]
     public class Seller
     {
-        [Key, MaxLength(50)] public string SellerCode { get; set; }
+        [Key, Required, MaxLength(50)] public string SellerCode { get; set; }
         public string Name { get; set; }
     }
 }
