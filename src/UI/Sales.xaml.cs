@@ -17,6 +17,7 @@ using Ralvenor.Infrastructure.Repository.Implementation;
 using Ralvenor.Infrastructure.Services;
 using Ralvenor.UI.Detail;
 using Ralvenor.UI.Master;
+using Ralvenor.UI.Master.Clients;
 
 namespace Ralvenor.UI
 {
@@ -477,10 +478,13 @@ namespace Ralvenor.UI
             switch (Price)
             {
                 case "Precio 1":
+                    SelectPrice = item.Price1;
                     break;
                 case "Precio 2":
+                    SelectPrice = item.Price2;
                     break;
                 case "Precio 3":
+                    SelectPrice = item.Price3;
                     break;
                 default:
                     break;

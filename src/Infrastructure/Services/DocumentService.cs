@@ -22,6 +22,21 @@ namespace Ralvenor.Infrastructure.Services
             return _repo.Insert(document);
         }
 
+        public bool AddDocumentCom(Document document)
+        {
+            return _repo.InsertCom(document);
+        }
+
+        public void AdvanceCorrelative(string type)
+        {
+            _repo.AdvanceCorrelative(type);
+        }
+
+        public List<Document> GetSales(string name)
+        {
+            return _repo.FindSales(name);
+        }
+
         public Document GetDocumentById(string number, string type)
         {
             return _repo.FindById(number, type);

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Ralvenor.Helpers;
+using Ralvenor.UI;
 using Ralvenor.UI.Production;
 using Ralvenor.UI.Purchases;
 using Ralvenor.UI.Reports;
@@ -54,6 +55,13 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
                     break;
                 case "PLANCONF":
                     _contentControl.Content = new ProductionPlanningConfigView();
+                    break;
+                case "FAC":
+                case "NEV":
+                case "PRE":
+                case "DEV":
+                    // Sales takes the document type, which is the menu code itself.
+                    _contentControl.Content = new Sales(viewName);
                     break;
             }
         }

@@ -561,6 +561,27 @@ SELECT
         }
 
         /// <summary>
+        /// Advances the type's next number in Correlative, the row Sales reads it from.
+        /// </summary>
+        public void AdvanceCorrelative(string Type)
+        {
+            _dbOps.ExecuteNonQuery(_connStr, "UPDATE Correlative SET value = value + 1 WHERE field = @Type", new { Type });
+        }
+
+        /// <summary>
+        /// Lists the sales documents (FAC, NEV, PRE, DEV) in Documents whose number or customer
+        /// contains the text; an empty text lists them all. Header only.
+        /// </summary>
+        public List<Document> FindSales(string name)
+        {
+            var sql = @"SELECT DocumentNumber, Type, Descrip, Total, Date
+                        FROM Documents
+                        WHERE Type IN ('FAC', 'NEV', 'PRE', 'DEV')
+                        AND (DocumentNumber LIKE '%' + @Name + '%' OR Descrip LIKE '%' + @Name + '%')";
+            return _dbOps.ExecuteList<Document>(_connStr, sql, new { Name = name ?? "" });
+        }
+
+        /// <summary>
         /// Returns open 'S' orders in branch '00000' within the date range that still have at least
         /// one line with an unclosed quantity. The name filter matches Respon or NumeroD, and a
         /// null or empty name matches all.

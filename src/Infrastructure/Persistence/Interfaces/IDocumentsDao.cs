@@ -20,5 +20,7 @@ namespace Ralvenor.Infrastructure.Persistence.Interfaces
         List<Document> FindPendingOrders(string name, DateTime from, DateTime to);
         bool CloseOrder(Document originalOrder, List<DocumentItems> itemsToClose, string warehouseCode, string userCode);
         bool InsertDischarge(Document d, string warehouseCode);
+        void AdvanceCorrelative(string Type);
+        List<Document> FindSales(string name);
     }
 }

@@ -23,5 +23,7 @@ namespace Ralvenor.Infrastructure.Repository.Implementation
         public List<Document> FindPendingOrders(string name, DateTime from, DateTime to) => _dao.FindPendingOrders(name, from, to);
         public bool CloseOrder(Document originalOrder, List<DocumentItems> itemsToClose, string warehouseCode, string userCode) => _dao.CloseOrder(originalOrder, itemsToClose, warehouseCode, userCode);
         public bool InsertDischarge(Document d, string warehouseCode) => _dao.InsertDischarge(d, warehouseCode);
+        public void AdvanceCorrelative(string Type) => _dao.AdvanceCorrelative(Type);
+        public List<Document> FindSales(string name) => _dao.FindSales(name);
     }
 }

@@ -37,5 +37,7 @@ namespace Ralvenor.Infrastructure.Repository.Interfaces
         /// Inserts a discharge document tied to a warehouse.
         /// </summary>
         bool InsertDischarge(Document d, string warehouseCode);
+        void AdvanceCorrelative(string Type);
+        List<Document> FindSales(string name);
     }
 }
