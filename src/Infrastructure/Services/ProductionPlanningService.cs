@@ -489,6 +489,8 @@ namespace Ralvenor.Infrastructure.Services
             int shiftIdx    = FindShiftIdx(startTime);
             TimeSpan curSlot = startTime;
             if (shiftIdx < 0) { shiftIdx = 0; curSlot = _shifts[0].Start; }
+            // After midnight inside a shift that crosses it, the shift belongs to the day before.
+            else if (curSlot < _shifts[shiftIdx].Start) { currentDay = currentDay.AddDays(-1); curSlot += TimeSpan.FromDays(1); }
 
             var startDateTime = currentDay + curSlot;
             var lastEnd       = startDateTime;
@@ -550,6 +552,7 @@ namespace Ralvenor.Infrastructure.Services
             TimeSpan curSlot   = endTime;
             // An end time outside every shift snaps to the last shift's end.
             if (shiftIdx < 0) { shiftIdx = _shifts.Count - 1; curSlot = _shifts[shiftIdx].End; }
+            if (curSlot < _shifts[shiftIdx].Start) { currentDay = currentDay.AddDays(-1); curSlot += TimeSpan.FromDays(1); }
 
             var endDateTime    = currentDay + curSlot;
             var firstStart     = endDateTime;
@@ -562,7 +565,7 @@ namespace Ralvenor.Infrastructure.Services
                 {
                     currentDay = currentDay.AddDays(-1);
                     shiftIdx   = _shifts.Count - 1;
-                    curSlot    = _shifts[shiftIdx].End;
+                    curSlot    = _shifts[shiftIdx].DayEnd;
                     continue;
                 }
 
@@ -577,7 +580,7 @@ namespace Ralvenor.Infrastructure.Services
                     // Before the first shift, scheduling moves to the last shift of the previous
                     // working day for this resource.
                     if (shiftIdx < 0) { currentDay = FindPrevWorkDay(currentDay.AddDays(-1), resource); shiftIdx = _shifts.Count - 1; }
-                    curSlot = _shifts[Math.Max(shiftIdx, 0)].End;
+                    curSlot = _shifts[Math.Max(shiftIdx, 0)].DayEnd;
                     continue;
                 }
 
@@ -591,7 +594,7 @@ namespace Ralvenor.Infrastructure.Services
                 {
                     shiftIdx--;
                     if (shiftIdx < 0) { currentDay = FindPrevWorkDay(currentDay.AddDays(-1), resource); shiftIdx = _shifts.Count - 1; }
-                    curSlot = _shifts[Math.Max(shiftIdx, 0)].End;
+                    curSlot = _shifts[Math.Max(shiftIdx, 0)].DayEnd;
                 }
             }
 
@@ -750,6 +753,8 @@ namespace Ralvenor.Infrastructure.Services
             public TimeSpan Start   { get; set; }
             public TimeSpan End     { get; set; }
             public decimal  Minutes { get; set; }
+            // End counted from the start of the shift's own day (past 24:00 when it crosses midnight).
+            public TimeSpan DayEnd  => End > Start ? End : End + TimeSpan.FromDays(1);
         }
     }
 }
