@@ -485,10 +485,11 @@ namespace Ralvenor.Infrastructure.Services
             DateTime startDay, TimeSpan startTime, decimal remainingMin, string resource)
         {
             var currentDay  = FindNextWorkDay(startDay, resource);
-            // A start time outside every shift snaps to the first shift's start on the chosen day.
+            // A start time outside every shift snaps to the first shift's start: on the chosen day
+            // when it is earlier, on the next working day when it is later (after the last shift).
             int shiftIdx    = FindShiftIdx(startTime);
             TimeSpan curSlot = startTime;
-            if (shiftIdx < 0) { shiftIdx = 0; curSlot = _shifts[0].Start; }
+            if (shiftIdx < 0) { shiftIdx = 0; curSlot = _shifts[0].Start; if (startTime > curSlot) currentDay = FindNextWorkDay(currentDay.AddDays(1), resource); }
             // After midnight inside a shift that crosses it, the shift belongs to the day before.
             else if (curSlot < _shifts[shiftIdx].Start) { currentDay = currentDay.AddDays(-1); curSlot += TimeSpan.FromDays(1); }
 
@@ -550,8 +551,9 @@ namespace Ralvenor.Infrastructure.Services
             // lets a step end exactly at the boundary where the next step starts.
             int shiftIdx       = FindShiftIdxRev(endTime);
             TimeSpan curSlot   = endTime;
-            // An end time outside every shift snaps to the last shift's end.
-            if (shiftIdx < 0) { shiftIdx = _shifts.Count - 1; curSlot = _shifts[shiftIdx].End; }
+            // An end time outside every shift snaps to the last shift's end: on the chosen day when
+            // it is later, on the previous working day when it is earlier (before the first shift).
+            if (shiftIdx < 0) { shiftIdx = _shifts.Count - 1; curSlot = _shifts[shiftIdx].End; if (endTime < curSlot) currentDay = FindPrevWorkDay(currentDay.AddDays(-1), resource); }
             if (curSlot < _shifts[shiftIdx].Start) { currentDay = currentDay.AddDays(-1); curSlot += TimeSpan.FromDays(1); }
 
             var endDateTime    = currentDay + curSlot;
