@@ -155,8 +155,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                   FROM Delta.ProductionPlan WHERE PlanId = @planId",
                 new { planId });
 
-            // An unknown id returns null and skips the order and task queries.
-            if (plan == null) return null;
+            // An unknown id returns null and skips the order and task queries (no row gives a new,
+            // empty plan).
+            if (plan == null || plan.PlanId == 0) return null;
 
             // Órdenes
             plan.Orders = _db.ExecuteList<SavedPlanOrder>(_connStr,
