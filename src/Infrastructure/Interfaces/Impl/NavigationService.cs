@@ -56,6 +56,9 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
                 case "PLANCONF":
                     _contentControl.Content = new ProductionPlanningConfigView();
                     break;
+                case "INVREP":
+                    _contentControl.Content = new InventoryReports();
+                    break;
                 case "FAC":
                 case "NEV":
                 case "PRE":
