@@ -11,8 +11,8 @@ using System.Linq;
 namespace Ralvenor.UI.Master
 {
     /// <summary>
-    /// Row of the Resources or Operators table; Id is the identity key for update and delete, and Code is not
-    /// checked for uniqueness here.
+    /// Row of the Resources or Operators table; Id is the identity key for update and delete, and
+    /// Code is not checked for uniqueness here.
     /// </summary>
     public class Resource
     {

@@ -535,7 +535,8 @@ namespace Ralvenor.UI.Master
             }
             else
             {
-                // Actualizar producto existente; UpdateItems también escribe el costo, que este formulario no edita.
+                // Actualizar producto existente
+                // UpdateItems also writes the cost, which this form does not edit: keep the stored one.
                 item.Cost = service.GetItemsById(item.Code).Cost;
                 if (service.UpdateItems(item))
                 {
