@@ -1,5 +1,6 @@
 -- Ralvenor: tablas propias del programa (esquema Delta y tablas sin esquema), junto a las del ERP.
--- Se ejecuta una sola vez sobre la base de datos del ERP (por ejemplo con sqlcmd -i database/schema.sql).
+-- Se ejecuta una sola vez sobre la base de datos del ERP (por ejemplo con sqlcmd -i database/schema.sql),
+-- cuyas tablas ya existen: también deja las filas de SACORRELSIS que leen órdenes y descargos.
 -- Items, Inventory, Customers, Providers y Sellers son además las tablas de los modelos [Table]:
 -- DatabaseMigrator las compara con el modelo en cada arranque, así que aquí tienen exactamente la
 -- forma que él espera (NVARCHAR(MAX) sin MaxLength, DECIMAL(18,2), clave NOT NULL).
@@ -266,6 +267,37 @@ CREATE TABLE DocumentItems (
     IsTax BIT NOT NULL DEFAULT 0,
     IsVehicle BIT NOT NULL DEFAULT 0
 )
+GO
+
+-- ---------- Empresa y correlativos (Sales, FactorView, DocumentService) ----------
+CREATE TABLE Company (
+    Factor DECIMAL(28,4) NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE Correlative (
+    Field VARCHAR(20) NOT NULL PRIMARY KEY,
+    Value INT NOT NULL DEFAULT 0
+)
+GO
+
+-- Las filas que leen las pantallas al abrir: la empresa, el correlativo de cada documento de venta
+-- y los del ERP para órdenes de producción, descargos y cargos.
+IF NOT EXISTS (SELECT 1 FROM Company) INSERT INTO Company (Factor) VALUES (0)
+GO
+IF NOT EXISTS (SELECT 1 FROM Correlative WHERE Field = 'FAC') INSERT INTO Correlative (Field, Value) VALUES ('FAC', 1)
+GO
+IF NOT EXISTS (SELECT 1 FROM Correlative WHERE Field = 'NEV') INSERT INTO Correlative (Field, Value) VALUES ('NEV', 1)
+GO
+IF NOT EXISTS (SELECT 1 FROM Correlative WHERE Field = 'PRE') INSERT INTO Correlative (Field, Value) VALUES ('PRE', 1)
+GO
+IF NOT EXISTS (SELECT 1 FROM Correlative WHERE Field = 'DEV') INSERT INTO Correlative (Field, Value) VALUES ('DEV', 1)
+GO
+IF NOT EXISTS (SELECT 1 FROM SACORRELSIS WHERE FieldName = 'PrxOrd') INSERT INTO SACORRELSIS (FieldName, ValueInt) VALUES ('PrxOrd', 1)
+GO
+IF NOT EXISTS (SELECT 1 FROM SACORRELSIS WHERE FieldName = 'PrxDesc') INSERT INTO SACORRELSIS (FieldName, ValueInt) VALUES ('PrxDesc', 1)
+GO
+IF NOT EXISTS (SELECT 1 FROM SACORRELSIS WHERE FieldName = 'PrxCargo') INSERT INTO SACORRELSIS (FieldName, ValueInt) VALUES ('PrxCargo', 1)
 GO
 
 -- ---------- Tablas de los modelos [Table] (forma exacta del DatabaseMigrator) ----------

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
@@ -15,7 +14,6 @@ namespace Ralvenor
     public partial class App : Application
     {
         private const string LicenseFile = "license.txt";
-        private const string DateFormat = "yyyyMMddHHmmss";
 
         private async void Application_Startup(object sender, StartupEventArgs e)
         {
@@ -60,17 +58,9 @@ namespace Ralvenor
         private async Task<bool> CheckLicenseAsync()
         {
             var validator = new ValidateLicense();
-            string message = "No hay licencia registrada en este equipo.";
-
-            string[] record = File.Exists(LicenseFile) ? File.ReadAllText(LicenseFile).Trim().Split(';') : null;
-            if (record != null && record.Length == 5)
-            {
-                bool valid;
-                (valid, message) = validator.CheckLocal(ParseDate(record[0]), ParseDate(record[1]), ParseDate(record[2]),
-                    int.Parse(record[3]), record[4]);
-                if (valid)
-                    return true;
-            }
+            var (valid, message) = validator.CheckLocalRecord(LicenseFile);
+            if (valid)
+                return true;
 
             Channel channel = await validator.GetChannel(new FileReader().ReadTextFromFile("conf.txt"));
             License license = channel == null ? null : await validator.Validate(channel.Id, Environment.MachineName, channel.Name);
@@ -82,11 +72,8 @@ namespace Ralvenor
             }
 
             var (now, hash) = validator.InitLicenseGuard(license.DateExp, channel.Id);
-            File.WriteAllText(LicenseFile, string.Join(";", license.DateExp.ToString(DateFormat), now.ToString(DateFormat),
-                now.ToString(DateFormat), channel.Id, hash));
+            validator.WriteLocalRecord(LicenseFile, license.DateExp, now, now, channel.Id, hash);
             return true;
         }
-
-        private static DateTime ParseDate(string value) => DateTime.ParseExact(value, DateFormat, CultureInfo.InvariantCulture);
     }
 }

@@ -26,6 +26,7 @@ namespace Kairos.Helpers
 
         public static string Decrypt(string cipherText)
         {
+            if (string.IsNullOrEmpty(cipherText)) return string.Empty;
             byte[] all = Convert.FromBase64String(cipherText);
             using (Aes aes = Aes.Create())
             {

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Net.Http;
 using System.Text.Json;
 using System.Text;
@@ -12,6 +14,8 @@ namespace Ralvenor.Helpers
 {
     internal class ValidateLicense
     {
+        private const string DateFormat = "yyyyMMddHHmmss";
+
         public async Task<License> Validate(int id, string serial, string descrip)
         {
             using (var client = new HttpClient())
@@ -93,6 +97,36 @@ namespace Ralvenor.Helpers
 
             return (true, $"Licencia válida. Vence: {dateExp:dd/MM/yyyy}. Días restantes: {(dateExp - realNow).Days}");
         }
+
+        /// <summary>
+        /// Valida el registro local (vencimiento;verificación;fecha máxima vista;canal;hash) y, si es válido,
+        /// lo reescribe con la fecha máxima vista llevada a ahora, para que la regla del reloj retrocedido
+        /// compare con la última fecha vista.
+        /// </summary>
+        public (bool, string) CheckLocalRecord(string file)
+        {
+            string[] record = File.Exists(file) ? File.ReadAllText(file).Trim().Split(';') : null;
+            if (record == null || record.Length != 5)
+                return (false, "No hay licencia registrada en este equipo.");
+
+            DateTime dateExp = ParseDate(record[0]), dateVerify = ParseDate(record[1]), maxDateSeen = ParseDate(record[2]);
+            int idChannel = int.Parse(record[3]);
+            var (valid, message) = CheckLocal(dateExp, dateVerify, maxDateSeen, idChannel, record[4]);
+            if (valid)
+            {
+                DateTime newMaxDateSeen = DateTime.Now > maxDateSeen ? DateTime.Now : maxDateSeen;
+                WriteLocalRecord(file, dateExp, dateVerify, newMaxDateSeen, idChannel, LicenseGuard.GenerateHash(dateExp, newMaxDateSeen, idChannel));
+            }
+            return (valid, message);
+        }
+
+        public void WriteLocalRecord(string file, DateTime dateExp, DateTime dateVerify, DateTime maxDateSeen, int idChannel, string hash)
+        {
+            File.WriteAllText(file, string.Join(";", dateExp.ToString(DateFormat), dateVerify.ToString(DateFormat),
+                maxDateSeen.ToString(DateFormat), idChannel, hash));
+        }
+
+        private static DateTime ParseDate(string value) => DateTime.ParseExact(value, DateFormat, CultureInfo.InvariantCulture);
 
         public (DateTime, string) InitLicenseGuard(DateTime dateExp, int idChannel)
         {

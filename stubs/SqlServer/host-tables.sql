@@ -1,6 +1,7 @@
 -- Stand-in for SQL Server, for tests on machines without it: the host ERP's tables that Ralvenor
 -- reads and writes, with just the columns its code names (the host's own tables have more). Tests
--- run this through the stand-in after database/schema.sql (the program's own tables).
+-- run this through the stand-in before database/schema.sql (the program's own tables), as on a real
+-- database.
 -- The host's stored procedure TR_ADM_UPDATE_EXISTENCIAS is not here: its callers are not run.
 
 CREATE TABLE SAPROD (
@@ -107,14 +108,5 @@ GO
 CREATE TABLE SSUSRS (
     CodUsua VARCHAR(10) NOT NULL PRIMARY KEY,
     Descrip VARCHAR(40) NULL
-);
-GO
-CREATE TABLE Company (
-    Factor DECIMAL(28,4) NOT NULL DEFAULT 0
-);
-GO
-CREATE TABLE Correlative (
-    Field VARCHAR(20) NOT NULL PRIMARY KEY,
-    Value INT NOT NULL DEFAULT 0
 );
 GO

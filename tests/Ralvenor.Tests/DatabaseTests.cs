@@ -11,7 +11,7 @@ using Xunit;
 namespace Ralvenor.Tests
 {
     /// <summary>
-    /// database/schema.sql, DatabaseMigrator (one model at a time: SyncAllModels over the program's
+    /// database/schema.sql (its columns and seeded rows), DatabaseMigrator (one model at a time: SyncAllModels over the program's
     /// assembly needs its WPF types) and DatabaseOperations' keyed insert and update.
     /// </summary>
     public class DatabaseTests : IClassFixture<TestDatabase>
@@ -41,6 +41,11 @@ namespace Ralvenor.Tests
                 foreach (var p in type.GetProperties())
                     Assert.True(Scalar<int>(_db, "SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA = @schema AND TABLE_NAME = @table AND COLUMN_NAME = @c",
                         new { schema, table, c = p.Name }) == 1, $"{schema}.{table}.{p.Name}");
+
+            // The rows the sales (FAC, NEV, PRE, DEV), order and discharge screens read as they open.
+            Assert.Equal(1, Scalar<int>(_db, "SELECT COUNT(*) FROM Company"));
+            Assert.Equal(4, Scalar<int>(_db, "SELECT COUNT(*) FROM Correlative WHERE Field IN ('FAC', 'NEV', 'PRE', 'DEV')"));
+            Assert.Equal(3, Scalar<int>(_db, "SELECT COUNT(*) FROM SACORRELSIS WHERE FieldName IN ('PrxOrd', 'PrxDesc', 'PrxCargo')"));
 
             // Written under one name, read under the other (DocumentDao, ProductionPlanningService).
             new PlanningConfigDao(_db.ConnectionString).Upsert("WarehouseCode", "02", "General", "Depósito de producción");

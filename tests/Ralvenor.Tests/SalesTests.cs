@@ -40,7 +40,7 @@ namespace Ralvenor.Tests
         public void Totalizar_SavesDocumentWithLines_AndAdvancesTheTypesCorrelative()
         {
             using var db = new TestDatabase();
-            db.Run("INSERT INTO Correlative (Field, Value) VALUES ('FAC', 7); INSERT INTO Correlative (Field, Value) VALUES ('NEV', 3)");
+            db.Run("UPDATE Correlative SET Value = 7 WHERE Field = 'FAC'; UPDATE Correlative SET Value = 3 WHERE Field = 'NEV'");
             var svc = Documents(db);
 
             Assert.True(svc.AddDocumentCom(Sale("00000007", "FAC", "Ana Pérez", 50, ("A", 116, 1, true), ("B", 10, 2, false))));

@@ -21,11 +21,28 @@ namespace Ralvenor.Tests
         }
 
         [Fact]
-        public void RecordWrittenAtStartPassesItsOwnCheck()
+        public void ValidRecordIsRewrittenWithTheLatestDateSeen()
         {
-            DateTime exp = DateTime.Now.AddDays(10);
-            var (now, hash) = _license.InitLicenseGuard(exp, 3);
-            Assert.True(_license.CheckLocal(exp, now, now, 3, hash).Item1);
+            const string format = "yyyyMMddHHmmss";
+            DateTime exp = DateTime.Now.AddDays(30), first = DateTime.Now.AddDays(-60);
+            File.WriteAllText("license.txt", string.Join(";", exp.ToString(format), first.ToString(format), first.ToString(format), 7,
+                LicenseGuard.GenerateHash(exp, first, 7)));
+            try
+            {
+                Assert.True(_license.CheckLocalRecord("license.txt").Item1);
+                string[] record = File.ReadAllText("license.txt").Split(';');
+                DateTime seen = DateTime.ParseExact(record[2], format, null);
+                Assert.Equal(DateTime.Today, seen.Date);
+                // The clock set back 40 days, after the record's first date but before today, is refused.
+                var (valid, message) = LicenseGuard.ValidateIntegrity(DateTime.Now.AddDays(-40), DateTime.ParseExact(record[0], format, null),
+                    DateTime.ParseExact(record[1], format, null), seen, 7, record[4]);
+                Assert.False(valid);
+                Assert.StartsWith("Reloj retrocedido", message);
+            }
+            finally
+            {
+                File.Delete("license.txt");
+            }
         }
 
         [Fact]

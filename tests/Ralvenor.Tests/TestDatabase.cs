@@ -7,8 +7,9 @@ namespace Ralvenor.Tests
 {
     /// <summary>
     /// A fresh database for one test class (IClassFixture): a SQLite file in a temp folder, reached
-    /// through the SQL Server stand-in (stubs/SqlServer), with database/schema.sql (the program's own
-    /// tables, when present) and stubs/SqlServer/host-tables.sql (the host ERP's) run in it.
+    /// through the SQL Server stand-in (stubs/SqlServer), with stubs/SqlServer/host-tables.sql (the host
+    /// ERP's tables) and then database/schema.sql (the program's own, when present) run in it, as on a
+    /// real database.
     /// Tests put their rows in with plain SQL through Run.
     /// </summary>
     public sealed class TestDatabase : IDisposable
@@ -23,7 +24,7 @@ namespace Ralvenor.Tests
             ConnectionString = $"Data Source={Path.Combine(_dir, "ralvenor.db")};Initial Catalog=Ralvenor;User ID=test;Password=test;TrustServerCertificate=True;";
             string root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Ralvenor.csproj"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            foreach (var script in new[] { "database/schema.sql", "stubs/SqlServer/host-tables.sql" })
+            foreach (var script in new[] { "stubs/SqlServer/host-tables.sql", "database/schema.sql" })
                 if (File.Exists(Path.Combine(root, script))) Run(File.ReadAllText(Path.Combine(root, script)));
         }
 
