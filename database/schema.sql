@@ -280,6 +280,8 @@ CREATE TABLE Items (
     [Price1] DECIMAL(18,2) NOT NULL,
     [Price2] DECIMAL(18,2) NOT NULL,
     [Price3] DECIMAL(18,2) NOT NULL,
+    [IsTax] BIT NOT NULL DEFAULT 0,
+    [IsService] BIT NOT NULL DEFAULT 0,
     CONSTRAINT [PK_Items] PRIMARY KEY ([Code])
 )
 GO

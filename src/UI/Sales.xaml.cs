@@ -351,6 +351,8 @@ namespace Ralvenor.UI
                 Price = SelectPrice,
                 Cost = item.Cost,
                 Quantity = 1,
+                IsTax = item.IsTax,
+                IsService = item.IsService,
             };
             ItemsList.Add(ItemtoAdd);
         }

@@ -50,6 +50,8 @@ namespace Ralvenor.Tests
             Assert.Equal(new[] { "MP1", "PT1" }, svc.GetItemsByName("roble").Select(i => i.Code).OrderBy(c => c));
             Assert.Equal("MP2", Assert.Single(svc.GetItemsByName("T-3")).Code);
             Assert.Equal(3, svc.GetItemsByName("").Count);
+            // Sales builds its line from the item read: it comes back taxed.
+            Assert.True(svc.GetItemsById("PT1").IsTax);
             // The stock grid: only warehouses SADEPO knows, with the reserved quantity.
             var inventory = new InventoryService(new InventoryRepository(new InventoryDao(db.ConnectionString)));
             var stock = Assert.Single(inventory.GetInventoryByItemCode("PT1"));
@@ -133,6 +135,9 @@ namespace Ralvenor.Tests
             steps.UpdateRouteStep(step);
             Assert.Equal(("Mesa de roble 2m", "luis"), (routes.GetRouteById(id).Description, routes.GetRouteById(id).ModifiedBy));
             Assert.Equal(12m, steps.GetRouteSteps(id).Single(s => s.RouteStepId == step.RouteStepId).BaseTime);
+            // Quitar Paso on a stored step, then Guardar: the step is deleted, the other keeps its sequence.
+            steps.DeleteRouteStep(steps.GetRouteSteps(id).Single(s => s.Description == "Corte").RouteStepId);
+            Assert.Equal(("Ensamble", 2), steps.GetRouteSteps(id).Select(s => (s.Description, s.Sequence)).Single());
 
             // Borrar takes the route and its steps, and nothing of the other route.
             routes.DeleteRoute(id);

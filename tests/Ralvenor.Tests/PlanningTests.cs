@@ -71,6 +71,8 @@ namespace Ralvenor.Tests
             Assert.Equal("Panadería Sol", order.CustomerName);
             Assert.Equal(new DateTime(2030, 4, 11), order.DeliveryDate);
             Assert.Equal("PAN", Assert.Single(order.items).Code);
+            // OP-7782 was created at 08:00 on the range's last day.
+            Assert.Equal("OP-7782", Assert.Single(_planning.LoadOrdersByDateRange(new DateTime(2030, 5, 1), new DateTime(2030, 5, 20))).OrderCode);
         }
 
         [Fact]

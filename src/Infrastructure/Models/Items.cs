@@ -19,5 +19,7 @@ namespace Ralvenor.Infrastructure.Models
         public decimal Price1 { get; set; }
         public decimal Price2 { get; set; }
         public decimal Price3 { get; set; }
+        public bool IsTax { get; set; }
+        public bool IsService { get; set; }
     }
 }

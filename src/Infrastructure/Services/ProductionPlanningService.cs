@@ -183,7 +183,8 @@ namespace Ralvenor.Infrastructure.Services
 
         public List<PlanningOrder> LoadOrdersByDateRange(DateTime from, DateTime to)
         {
-            var sourceDocs = _docService.FindPendingOrders("", from, to);
+            // "to" is widened to 23:59:59 of its day, as orders are saved with the time of day.
+            var sourceDocs = _docService.FindPendingOrders("", from, new DateTime(to.Year, to.Month, to.Day, 23, 59, 59));
             var orders = new List<PlanningOrder>();
 
             // Quantity is the sum of item quantities, not the number of lines. An order with no

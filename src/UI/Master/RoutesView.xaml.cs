@@ -20,6 +20,8 @@ namespace Ralvenor.UI.Master
         // =====================================================
         private Ralvenor.Models.Route _currentRoute;
         private ObservableCollection<RouteStep> _currentSteps;
+        // Stored steps taken off with Quitar Paso; SaveRouteSteps deletes them.
+        private readonly List<RouteStep> _removedSteps = new List<RouteStep>();
         private readonly string _connStr;
         private RouteStepDao routeStepDap;
         private RouteStepRepository routeStepRepo;
@@ -443,6 +445,7 @@ namespace Ralvenor.UI.Master
                     if (result == MessageBoxResult.Yes)
                     {
                         _currentSteps.Remove(selectedStep);
+                        if (selectedStep.RouteStepId != 0) _removedSteps.Add(selectedStep);
 
                         // Reordenar secuencias
                         int sequence = 1;
@@ -557,6 +560,10 @@ namespace Ralvenor.UI.Master
 
         private void SaveRouteSteps()
         {
+            foreach (var step in _removedSteps)
+                routeStepService.DeleteRouteStep(step.RouteStepId);
+            _removedSteps.Clear();
+
             foreach (var step in _currentSteps)
             {
                 // A RouteStepId of 0 marks a step added in this session and not yet stored, so it

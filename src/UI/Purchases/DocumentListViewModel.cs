@@ -77,8 +77,8 @@ namespace Ralvenor.UI.Purchases
             // AddMonths clamps to the month's last day. From March 31 this gives February 28, or
             // 29 in a leap year.
             FromDate = DateTime.Today.AddMonths(-1);
-            // DateTime.Today has no time part, so the range ends at midnight at the start of
-            // today.
+            // DateTime.Today has no time part; OrdersListView widens it to 23:59:59, so the
+            // range takes in the whole of today.
             ToDate = DateTime.Today;
         }
 

@@ -40,6 +40,8 @@ namespace Ralvenor.UI.Purchases
             {
                 DateTime from = _vm.FromDate ?? DateTime.Today.AddMonths(-1);
                 DateTime to = _vm.ToDate ?? DateTime.Today;
+                // Widened to 23:59:59 of that day, as orders are saved with the time of day.
+                to = new DateTime(to.Year, to.Month, to.Day, 23, 59, 59);
                 var docs = _docService.FindPendingOrders("", from, to);
 
                 var lstDocs = docs.Select(d => new DocumentItem

@@ -15,7 +15,7 @@ namespace Ralvenor.UI.Reports
         {
   
             var report = new ReportManager();
-            string reportPath = @"C:\Proyectos\Alphabet\Ralvenor\bin\Debug\reports\inventory.frx";
+            string reportPath = "reports/inventory.frx";
             report.ShowReportParameters(reportPath, "Reporte de inventario", "");
             
      
@@ -29,7 +29,7 @@ namespace Ralvenor.UI.Reports
         private void btnReportItems_Click(object sender, RoutedEventArgs e)
         {
             var report = new ReportManager();
-            string reportPath = @"C:\Proyectos\Alphabet\Ralvenor\bin\Debug\reports\items.frx";
+            string reportPath = "reports/items.frx";
             report.ShowReportParameters(reportPath, "Reporte de artículos", "");
             
          
