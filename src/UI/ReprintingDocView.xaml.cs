@@ -63,15 +63,24 @@ namespace Ralvenor.UI
 
             try
             {
-                string pdf = "temp/" + d.Type + d.DocumentNumber + ".pdf";
-                new FastReportHelper().GenerarPdf(_connStr, "reports/" + d.Type + ".frx", pdf, new Dictionary<string, object> { { "DOC", d.Type + d.DocumentNumber } });
-                new PrintHelper().ProcesarDocumentoPdf(pdf, screen, DefaultPrinter(), 1);
+                PrintDocument(_connStr, d, screen);
                 Close();
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Error al reimprimir: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        /// <summary>
+        /// Prints the document with reports/&lt;Tipo&gt;.frx to the default printer (or on screen); Total
+        /// prints the document it saves through here too.
+        /// </summary>
+        public static void PrintDocument(string connStr, Document d, bool screen)
+        {
+            string pdf = "temp/" + d.Type + d.DocumentNumber + ".pdf";
+            new FastReportHelper().GenerarPdf(connStr, "reports/" + d.Type + ".frx", pdf, new Dictionary<string, object> { { "DOC", d.Type + d.DocumentNumber } });
+            new PrintHelper().ProcesarDocumentoPdf(pdf, screen, DefaultPrinter(), 1);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
@@ -18,6 +19,9 @@ namespace Ralvenor.UI
         private readonly Document _document;
         private readonly Sales _sales;
         private readonly DocumentService _docService;
+        private readonly string _connStr = new DataBaseConnection().GetSQLConnectionString();
+        // El total como se muestra (N2 redondea 0,005 hacia arriba); el efectivo y el crédito se miden con él.
+        private readonly decimal _total;
         private readonly CultureInfo _culture = new CultureInfo("es-EC");
 
         public Total(Document document, Sales sales)
@@ -25,7 +29,8 @@ namespace Ralvenor.UI
             InitializeComponent();
             _document = document;
             _sales = sales;
-            _docService = new DocumentService(new DocumentRepository(new DocumentDao(new DataBaseConnection().GetSQLConnectionString())));
+            _docService = new DocumentService(new DocumentRepository(new DocumentDao(_connStr)));
+            _total = Math.Round(document.Total, 2, MidpointRounding.AwayFromZero);
 
             TxtDocument.Text = document.Type + " " + document.DocumentNumber + " - " + document.Descrip;
             TxtTaxBase.Text = document.TaxBase.ToString("N2", _culture);
@@ -42,7 +47,7 @@ namespace Ralvenor.UI
         /// </summary>
         private decimal? ReadCash()
         {
-            if (decimal.TryParse(TxtCash.Text, NumberStyles.Number, _culture, out decimal cash) && cash >= 0 && cash <= _document.Total)
+            if (decimal.TryParse(TxtCash.Text, NumberStyles.Number, _culture, out decimal cash) && cash >= 0 && cash <= _total)
                 return cash;
             return null;
         }
@@ -50,7 +55,7 @@ namespace Ralvenor.UI
         private void TxtCash_TextChanged(object sender, TextChangedEventArgs e)
         {
             decimal? cash = ReadCash();
-            TxtCredit.Text = cash.HasValue ? (_document.Total - cash.Value).ToString("N2", _culture) : "";
+            TxtCredit.Text = cash.HasValue ? (_total - cash.Value).ToString("N2", _culture) : "";
         }
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
@@ -64,13 +69,22 @@ namespace Ralvenor.UI
 
             // Lo pagado a crédito queda como saldo pendiente del documento.
             _document.Cash = cash.Value;
-            _document.Credit = _document.Total - cash.Value;
+            _document.Credit = _total - cash.Value;
             _document.Balance = _document.Credit;
 
             if (_docService.AddDocumentCom(_document))
             {
                 _docService.AdvanceCorrelative(_document.Type);
                 _sales.Clear();
+                // Imprime lo guardado como Reimprimir, en la impresora por defecto de la estación.
+                try
+                {
+                    ReprintingDocView.PrintDocument(_connStr, _document, false);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error al imprimir: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
                 Close();
             }
             else

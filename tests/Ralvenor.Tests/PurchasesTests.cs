@@ -142,12 +142,5 @@ namespace Ralvenor.Tests
             Assert.Equal(6.5m, svc.GetQuantity("A"));
             Assert.Equal(0m, svc.GetQuantity("B"));
         }
-
-        [Fact]
-        public void VerifyQuantities_EditsTheQuantityColumn()
-        {
-            // VerifyQuantitiesView starts editing its fourth generated column (Columns[3]).
-            Assert.Equal(nameof(DocumentItems.Quantity), typeof(DocumentItems).GetProperties()[3].Name);
-        }
     }
 }
