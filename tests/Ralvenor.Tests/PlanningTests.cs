@@ -224,6 +224,41 @@ namespace Ralvenor.Tests
                 planning.CalculateGantt(NightOrder(), false).Select(t => (t.StartDate, t.EndDate)));
         }
 
+        [Fact]
+        public void BackwardPlanToAWorkingDeliveryDayIsOnTime()
+        {
+            // Default settings (Mon-Sat, one shift 06:00-14:00): the step ends at 14:00 on Thu 11, the delivery day.
+            using var db = new TestDatabase();
+            Route(db, "PAN", (10, "Horneado", 1, 60, 0, 0, "HORNO"));
+            var orders = PanDueThe11th();
+            var tasks = Planning(db.ConnectionString).CalculateGantt(orders, true);
+            Assert.Equal(At(11, 14), Assert.Single(tasks).EndDate);
+
+            var service = new ProductionPlanService(db.ConnectionString);
+            int id = service.SavePlan(orders, tasks, At(1, 0), At(30, 0), "Backward", "/tmp/plan.pdf", 10, 1);
+            Assert.True(Assert.Single(service.GetPlan(id).Orders).IsOnTime);
+            Assert.Contains("A TIEMPO", PdfText(() => new PlanningPdfGenerator().GenerateAndOpen(orders, new List<PlanningMaterialLine>(), tasks,
+                At(1, 0), At(30, 0), "Backward")));
+        }
+
+        [Theory, InlineData(false), InlineData(true)]
+        public void BreakBetweenShifts_NextStepInTheOtherShiftTheSameDay(bool backward)
+        {
+            using var db = new TestDatabase();
+            Settings(db.ConnectionString, ("WorkDay_Sunday", "1"), ("ShiftCount", "2"), ("Shift1Start", "08:00"), ("Shift1End", "12:00"),
+                ("Shift2Start", "13:00"), ("Shift2End", "14:30"), ("SafetyMargin", "0"));
+            Route(db, "PAN", (10, "Amasado", 1, 240, 0, 0, "A"), (20, "Horneado", 1, 90, 0, 0, "B"));
+
+            // Forward from today at 08:00, backward from 14:30 on the delivery day: Amasado fills the
+            // morning shift and Horneado the afternoon one, past the break.
+            var day = backward ? new DateTime(2030, 4, 11) : DateTime.Today;
+            Assert.Equal(new[] { (day.AddHours(8), day.AddHours(12)), (day.AddHours(13), day.AddHours(14.5)) },
+                Planning(db.ConnectionString).CalculateGantt(PanDueThe11th(), backward).Select(t => (t.StartDate, t.EndDate)));
+        }
+
+        static List<PlanningOrder> PanDueThe11th() => new List<PlanningOrder> { new PlanningOrder { OrderCode = "OP-9", Quantity = 100,
+            DeliveryDate = new DateTime(2030, 4, 11), items = new List<DocumentItems> { new DocumentItems { Code = "PAN" } } } };
+
         static DateTime At(int day, int hour) => new DateTime(2030, 4, day, hour, 0, 0);
 
         List<PlanningOrder> Selected() => _planning.LoadOrdersByDateRange(new DateTime(2030, 4, 1), new DateTime(2030, 4, 30));

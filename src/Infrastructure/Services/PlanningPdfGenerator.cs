@@ -633,11 +633,11 @@ namespace Ralvenor.Infrastructure.Services
                 if (order != null)
                 {
                     // Lateness is judged on the latest task end of this group, compared with the
-                    // full DeliveryDate including its time of day.
+                    // end of the delivery day.
                     var end = group.Max(t => t.EndDate);
-                    bool onT = end <= (order.DeliveryDate);
-                    // TimeSpan.Days truncates, so a task ending 30 hours late reads 1 day.
-                    // Anything under 24 hours late reads as 0 days while still marked RETRASO.
+                    bool onT = end <= order.DeliveryDate.Date.AddDays(1);
+                    // The days late count from the start of the delivery day and TimeSpan.Days
+                    // truncates, so a task ending on the day after delivery reads 1 day.
                     tp.Add(new Chunk(onT ? "   ✓ A TIEMPO" : $"   ✗ RETRASO ({(end - order.DeliveryDate).Days} días)", new Font(_boldFont.BaseFont, 10, Font.BOLD, onT ? SuccessGreen : DangerRed)));
                 }
                 totCell.AddElement(tp);
@@ -754,7 +754,7 @@ namespace Ralvenor.Infrastructure.Services
                 if (order?.Tasks?.Count > 0)
                 {
                     var end = order.Tasks.Max(t => t.EndDate);
-                    bool onT = end <= (order.DeliveryDate);
+                    bool onT = end <= order.DeliveryDate.Date.AddDays(1);
                     tp.Add(new Chunk(onT ? "   ✓ A TIEMPO" : $"   ✗ RETRASO ({(end - order.DeliveryDate).Days} días)", new Font(_boldFont.BaseFont, 10, Font.BOLD, onT ? SuccessGreen : DangerRed)));
                 }
                 totCell.AddElement(tp);

@@ -49,8 +49,9 @@ namespace Ralvenor.Infrastructure.Services
                 saved.PlanId = planId;
                 saved.PlanStartDate = own.Count > 0 ? own.Min(t => t.StartDate) : o.DeliveryDate;
                 saved.PlanEndDate = own.Count > 0 ? own.Max(t => t.EndDate) : o.DeliveryDate;
-                // A tiempo con la misma regla del PDF: la última tarea termina antes de la entrega.
-                saved.IsOnTime = saved.PlanEndDate <= o.DeliveryDate;
+                // A tiempo con la misma regla del PDF: la última tarea termina a más tardar al final
+                // del día de entrega.
+                saved.IsOnTime = saved.PlanEndDate <= o.DeliveryDate.Date.AddDays(1);
                 _dao.InsertOrder(saved);
             }
 

@@ -485,11 +485,16 @@ namespace Ralvenor.Infrastructure.Services
             DateTime startDay, TimeSpan startTime, decimal remainingMin, string resource)
         {
             var currentDay  = FindNextWorkDay(startDay, resource);
-            // A start time outside every shift snaps to the first shift's start: on the chosen day
-            // when it is earlier, on the next working day when it is later (after the last shift).
+            // A start time outside every shift snaps to the start of the next shift that starts
+            // later on the chosen day; after the last shift, to the first shift of the next working day.
             int shiftIdx    = FindShiftIdx(startTime);
             TimeSpan curSlot = startTime;
-            if (shiftIdx < 0) { shiftIdx = 0; curSlot = _shifts[0].Start; if (startTime > curSlot) currentDay = FindNextWorkDay(currentDay.AddDays(1), resource); }
+            if (shiftIdx < 0)
+            {
+                shiftIdx = _shifts.FindIndex(s => s.Start > startTime);
+                if (shiftIdx < 0) { shiftIdx = 0; currentDay = FindNextWorkDay(currentDay.AddDays(1), resource); }
+                curSlot = _shifts[shiftIdx].Start;
+            }
             // After midnight inside a shift that crosses it, the shift belongs to the day before.
             else if (curSlot < _shifts[shiftIdx].Start) { currentDay = currentDay.AddDays(-1); curSlot += TimeSpan.FromDays(1); }
 
@@ -551,9 +556,15 @@ namespace Ralvenor.Infrastructure.Services
             // lets a step end exactly at the boundary where the next step starts.
             int shiftIdx       = FindShiftIdxRev(endTime);
             TimeSpan curSlot   = endTime;
-            // An end time outside every shift snaps to the last shift's end: on the chosen day when
-            // it is later, on the previous working day when it is earlier (before the first shift).
-            if (shiftIdx < 0) { shiftIdx = _shifts.Count - 1; curSlot = _shifts[shiftIdx].End; if (endTime < curSlot) currentDay = FindPrevWorkDay(currentDay.AddDays(-1), resource); }
+            // An end time outside every shift snaps to the end of the previous shift that ends
+            // earlier on the chosen day (the latest end, as a shift crossing midnight ends early);
+            // before the first shift, to the last shift of the previous working day.
+            if (shiftIdx < 0)
+            {
+                shiftIdx = _shifts.IndexOf(_shifts.Where(s => s.End < endTime).OrderBy(s => s.End).LastOrDefault());
+                if (shiftIdx < 0) { shiftIdx = _shifts.Count - 1; currentDay = FindPrevWorkDay(currentDay.AddDays(-1), resource); }
+                curSlot = _shifts[shiftIdx].End;
+            }
             if (curSlot < _shifts[shiftIdx].Start) { currentDay = currentDay.AddDays(-1); curSlot += TimeSpan.FromDays(1); }
 
             var endDateTime    = currentDay + curSlot;
