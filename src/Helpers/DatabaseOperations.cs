@@ -86,7 +86,7 @@ namespace Ralvenor.Helpers
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error en ExecuteScalar: " + ex.Message);
-                    return default;
+                    throw;
                 }
             }
         }
@@ -106,7 +106,7 @@ namespace Ralvenor.Helpers
                     }
                     catch (Exception)
                     {
-                        return 0;
+                        throw;
                     }
                 }
             }
@@ -162,7 +162,7 @@ namespace Ralvenor.Helpers
             {
                 Type type = typeof(T);
                 var properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                    .Where(p => !IsIdentity(p))
+                    .Where(p => !IsIdentity(p) && GetDisplayName(p) != "None")
                     .ToList();
 
                 if (properties.Count == 0)
@@ -201,7 +201,7 @@ namespace Ralvenor.Helpers
 
                 // Buscar la clave primaria
                 var keyProperties = properties.Where(p => IsPrimaryKey(p)).ToList();
-                var updatableProperties = properties.Where(p => !IsPrimaryKey(p) && !IsIdentity(p)).ToList();
+                var updatableProperties = properties.Where(p => !IsPrimaryKey(p) && !IsIdentity(p) && GetDisplayName(p) != "None").ToList();
 
                 if (keyProperties.Count == 0)
                     throw new InvalidOperationException("El objeto no tiene una clave primaria definida.");

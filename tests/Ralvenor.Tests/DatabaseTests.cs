@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
@@ -121,6 +123,37 @@ namespace Ralvenor.Tests
             Assert.Equal("J-1", dao.GetProviderByCode("P03").Rif);
         }
 
+        [Table("Lots")]
+        public class Lot
+        {
+            [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity)] public int Id { get; set; }
+            [Required, MaxLength(20)] public string Code { get; set; }
+            public string Name { get; set; }
+            public int? Quantity { get; set; }
+            public byte[] Label { get; set; }
+        }
+
+        [Fact]
+        public void MigratorNumbersANewIdentityKeyAndKeepsNullableAndBinaryColumns()
+        {
+            using var db = new TestDatabase();
+            db.Run(@"CREATE TABLE Lots (Code NVARCHAR(20) NOT NULL PRIMARY KEY, Name NVARCHAR(50) NULL)
+                GO
+                INSERT INTO Lots (Code, Name) VALUES ('L1', 'Tela'), ('L2', 'Hilo')");
+            var migrator = new DatabaseMigrator(db.ConnectionString);
+
+            // The new identity key numbers the rows copied over.
+            migrator.SyncTable(typeof(Lot));
+            using (var cn = new SqlConnection(db.ConnectionString))
+                Assert.Equal(new[] { 1, 2 }, cn.Query<int>("SELECT Id FROM Lots ORDER BY Code"));
+
+            // An int? column takes NULL, and a byte[] column matches the table on the next sync.
+            db.Run("INSERT INTO Lots (Code, Name, Quantity, Label) VALUES ('L3', 'Botón', NULL, NULL)");
+            migrator.SyncTable(typeof(Lot));
+            Assert.Equal(1, Backups(db, "Lots"));
+            Assert.Equal(3, Scalar<int>(db, "SELECT COUNT(*) FROM Lots"));
+        }
+
         [Fact]
         public void InsertAndUpdateObjectGoByTheKeyAndReadBack()
         {
@@ -141,6 +174,19 @@ namespace Ralvenor.Tests
             Assert.False(ops.InsertObject(_db.ConnectionString, "Inventory", new QuantitiesItems { ItemCode = "OPS-1", WarehouseCode = "01", Quantity = 1m }));
             Assert.False(ops.UpdateObject(_db.ConnectionString, "Inventory", new QuantitiesItems { ItemCode = "OPS-1", WarehouseCode = "99", Quantity = 1m }));
             Assert.Equal(3.25m, dao.FindById("OPS-1", "01").Quantity);
+
+            // A property described "None" has no column in the table CreateTableFromModel makes.
+            Assert.True(ops.CreateTableFromModel<Shift>(_db.ConnectionString));
+            Assert.True(ops.InsertObject(_db.ConnectionString, "Shift", new Shift { Code = "T1", Name = "Mañana", Label = "M" }));
+            Assert.True(ops.UpdateObject(_db.ConnectionString, "Shift", new Shift { Code = "T1", Name = "Tarde", Label = "T" }));
+            Assert.Equal("Tarde", Scalar<string>(_db, "SELECT Name FROM Shift WHERE Code = 'T1'"));
+        }
+
+        public class Shift
+        {
+            [Key, MaxLength(10)] public string Code { get; set; }
+            public string Name { get; set; }
+            [Display(Description = "None")] public string Label { get; set; }
         }
     }
 }

@@ -155,12 +155,12 @@ namespace Ralvenor.Database.Migration
                 // An explicit SqlType on SqlColumnAttribute wins over the type inferred from the
                 // CLR property type.
                 var sqlType = sqlColumnAttr?.SqlType ?? InferSqlType(property.PropertyType, maxLengthAttr, stringLengthAttr);
-                // Only reference types can come out nullable here. A value type, including a
-                // Nullable one, always yields false. RequiredAttribute then forces NOT NULL below
-                // regardless.
+                // Reference types and Nullable value types come out nullable here; other value
+                // types yield false. RequiredAttribute then forces NOT NULL below regardless.
                 var isNullable = !(requiredAttr?.AllowEmptyStrings == false &&
                     Nullable.GetUnderlyingType(property.PropertyType) != null) &&
-                    (property.PropertyType.IsValueType == false);
+                    (property.PropertyType.IsValueType == false ||
+                    Nullable.GetUnderlyingType(property.PropertyType) != null);
 
                 var isPrimaryKey = keyAttr != null;
                 var isIdentity = databaseGeneratedAttr?.DatabaseGeneratedOption ==
@@ -345,11 +345,11 @@ namespace Ralvenor.Database.Migration
                 return baseType;
             }
 
-            if ((type == "varchar" || type == "nvarchar" || type == "char" || type == "nchar") &&
-                maxLength.HasValue)
+            if ((type == "varchar" || type == "nvarchar" || type == "char" || type == "nchar" ||
+                type == "varbinary" || type == "binary") && maxLength.HasValue)
             {
                 // The database reports MAX columns as -1, so "nvarchar" with -1 becomes
-                // "nvarchar(max)" to match the model's NVARCHAR(MAX).
+                // "nvarchar(max)" to match the model's NVARCHAR(MAX), and likewise VARBINARY(MAX).
                 return maxLength.Value == -1 ? $"{type}(max)" : $"{type}({maxLength.Value})";
             }
 
@@ -389,14 +389,14 @@ namespace Ralvenor.Database.Migration
                     primaryKeys.Add(col.Name);
             }
 
-            // The primary key constraint is named PK_ plus the table name. Because the temp table
-            // is created through here too, its constraint carries the temp name even after the
-            // rename.
+            // The primary key constraint is left for SQL Server to name: a backup table keeps the
+            // constraint name it was created with, so a fixed PK_ plus the table name would clash
+            // with it when the table is created again.
             var sql = $@"
                 CREATE TABLE [{tableInfo.Name}] (
                     {string.Join(",\n    ", columns)}
-                    {(primaryKeys.Any() ? ",\n    CONSTRAINT [PK_" + tableInfo.Name +
-                    "] PRIMARY KEY (" + string.Join(", ", primaryKeys.Select(pk => $"[{pk}]")) + ")" : "")}
+                    {(primaryKeys.Any() ? ",\n    PRIMARY KEY (" +
+                    string.Join(", ", primaryKeys.Select(pk => $"[{pk}]")) + ")" : "")}
                 )";
 
             connection.Execute(sql, transaction: transaction);
@@ -426,8 +426,9 @@ namespace Ralvenor.Database.Migration
                 .Where(e => currentStructure.Columns.Any(c => c.Name == e.Name))
                 .ToList();
 
+            // A new identity column is left out: the database numbers the copied rows itself.
             var newColumns = expectedStructure.Columns
-                .Where(e => !currentStructure.Columns.Any(c => c.Name == e.Name))
+                .Where(e => !currentStructure.Columns.Any(c => c.Name == e.Name) && !e.IsIdentity)
                 .ToList();
 
             if (commonColumns.Any())
