@@ -74,7 +74,7 @@ namespace Ralvenor.Helpers
                 {
                     File.AppendAllText("Logs\\log.txt",
                         $"[{DateTime.Now}] Error al generar {Path.GetFileName(reportPath)}:\n{ex}\n\n");
-
+                    throw;
                 }
             }
         }

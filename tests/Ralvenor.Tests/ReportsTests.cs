@@ -162,6 +162,9 @@ end");
             Assert.Contains("Reporte: ventas.frx", text);
             Assert.Contains("DOC: S00000042", text);
             Assert.Contains("ImageQuality: 75", text);
+
+            // A PDF that can't be written (here its folder is missing) reaches the caller.
+            Assert.ThrowsAny<IOException>(() => new FastReportHelper().GenerarPdf(_db.ConnectionString, Path.Combine(_dir, "ventas.frx"), Path.Combine(_dir, "temp", "ventas.pdf")));
         }
 
         [Fact]
