@@ -5,6 +5,7 @@ using Ralvenor.Infrastructure.Models;
 using System.Data.SqlClient;
 using System.IO;
 using System.Data;
+using System.Data.Common;
 
 namespace Ralvenor.Helpers
 {
@@ -87,7 +88,7 @@ namespace Ralvenor.Helpers
                         switch (flag)
                         {
                             case 1: // SQL Server Authentication
-                                connectionString = "Data Source=" + dataSource + ";Initial Catalog=" + catalog + ";User ID=" + user + ";Password=" + password + ";TrustServerCertificate=True;";
+                                connectionString = new DbConnectionStringBuilder { { "Data Source", dataSource }, { "Initial Catalog", catalog }, { "User ID", user }, { "Password", password }, { "TrustServerCertificate", "True" } }.ConnectionString;
                                 break;
                             case 2: // SQL Server Express (autenticación de Windows)
                                 string strAuxConn = "Data Source=.;Initial Catalog=" + catalog + ";Integrated Security=True;TrustServerCertificate=True;";
@@ -212,7 +213,7 @@ namespace Ralvenor.Helpers
                         switch (flag)
                         {
                             case 1: // SQL Server Authentication
-                                string strConn = "Data Source=" + dataSource + ";Initial Catalog=" + catalog + ";User ID=" + user + ";Password=" + password + ";TrustServerCertificate=True;";
+                                string strConn = new DbConnectionStringBuilder { { "Data Source", dataSource }, { "Initial Catalog", catalog }, { "User ID", user }, { "Password", password }, { "TrustServerCertificate", "True" } }.ConnectionString;
                                 conn = new SqlConnection { ConnectionString = strConn };
                                 break;
                             case 2: // SQL Server Express (autenticación de Windows)
@@ -263,6 +264,7 @@ namespace Ralvenor.Helpers
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error: " + ex.Message);
+                    throw;
                 }
                 finally
                 {
@@ -293,6 +295,7 @@ namespace Ralvenor.Helpers
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error: " + ex.Message);
+                    throw;
                 }
                 finally
                 {

@@ -28,7 +28,7 @@ namespace Ralvenor.Helpers
                     UseShellExecute = false
                 };
 
-                 Process.Start(startInfo);
+                 Process.Start(startInfo)?.Dispose();
             }
             else
             {

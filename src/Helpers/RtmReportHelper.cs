@@ -38,7 +38,7 @@ namespace Ralvenor.Helpers
         public void GenerarReporte(
             string connectionString,
             string reportPath,
-            string destino = "pantalla",
+            string destino = "Pantalla",
             Dictionary<string, object> parameters = null,
             string source = "3",
             string value = "1",
@@ -54,7 +54,7 @@ namespace Ralvenor.Helpers
             string Path = reportPath;
             string View = ObtenerViewPorDestino(destino);
 
-            var ap = ImprimirRPT(connectionString, "3", reportPath, "Pantalla", value, Parameters, ParameterValue, Operator, "'Screen'");
+            var ap = ImprimirRPT(connectionString, source, reportPath, destino, value, Parameters, ParameterValue, Operator, View);
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Ralvenor.Helpers
 
             // Si es string, agregar comillas simples
             if (valor is string strValue)
-                return $"'{strValue}'";
+                return $"'{strValue.Replace("'", "''")}'";
 
             // Si es número, no agregar comillas
             if (valor is int || valor is decimal || valor is double || valor is float)
@@ -133,18 +133,18 @@ namespace Ralvenor.Helpers
         private string ObtenerViewPorDestino(string destino)
         {
             // Normalizar destino
-            switch (destino)
+            switch (destino?.ToLower())
             {
                 case "pantalla":
                     destino = "'Screen'"; break;
-                case "Printer":
+                case "printer":
                     destino = "'Screen'"; break;
                 case "pdf":
                     destino = "'PDF'"; break;
                 default:
                     destino = "'Screen'"; break;
             }
-            return destino.ToLower();
+            return destino;
         }
     }
 }
