@@ -29,8 +29,7 @@ CREATE TABLE SAINSTA (
 GO
 CREATE TABLE SADEPO (
     CodUbic VARCHAR(10) NOT NULL PRIMARY KEY,
-    Descrip VARCHAR(40) NULL,
-    Name VARCHAR(40) NULL -- named by InventoryDao's search by warehouse name
+    Descrip VARCHAR(40) NULL
 );
 GO
 CREATE TABLE SAEXIS (

@@ -56,6 +56,8 @@ namespace Ralvenor.Tests
             var inventory = new InventoryService(new InventoryRepository(new InventoryDao(db.ConnectionString)));
             var stock = Assert.Single(inventory.GetInventoryByItemCode("PT1"));
             Assert.Equal(("01", "Principal", 10m, 2m), (stock.WarehouseCode, stock.WarehouseName, stock.Quantity, stock.ReservedQuantity));
+            // The stock search by warehouse name (SADEPO's Descrip).
+            Assert.Equal("PT1", Assert.Single(new InventoryRepository(new InventoryDao(db.ConnectionString)).FindByName("Princ")).ItemCode);
 
             // Create writes the program's own Items table; a second insert of the code fails.
             var created = new Items { Code = "PT2", Description = "Silla", Refere = "S-1" };
@@ -68,6 +70,11 @@ namespace Ralvenor.Tests
             Assert.True(svc.UpdateItems(edited));
             var stored = svc.GetItemsById("PT1");
             Assert.Equal(("Mesa de roble 2m", "R-2", 40m), (stored.Description, stored.Refere, stored.Cost));
+
+            // Borrar on a product the search lists: it leaves SAPROD and every read.
+            svc.DeleteItemsById("MP2");
+            Assert.Null(svc.GetItemsById("MP2").Code);
+            Assert.Equal(new[] { "MP1", "PT1" }, svc.GetItemsByName("").Select(i => i.Code).OrderBy(c => c));
 
             // Borrar: the item from Items, then each of its stock rows from Inventory.
             db.Run("INSERT INTO Inventory (ItemCode, WarehouseCode, Quantity) VALUES ('PT2', '01', 4), ('PT1', '01', 1)");
@@ -157,10 +164,14 @@ namespace Ralvenor.Tests
 
             // ItemsView gives the default route priority 1 and the others 99; the default shows first.
             svc.AssignRouteToItem("PT1", a, false, 99);
-            svc.AssignRouteToItem("PT1", b, true, 1);
+            int mapping = svc.AssignRouteToItem("PT1", b, true, 1);
             svc.AssignRouteToItem("PT2", a, true, 1);
             var assigned = svc.GetItemRoutes("PT1");
             Assert.Equal(new[] { ("R-B", "Ruta B", true), ("R-A", "Ruta A", false) }, assigned.Select(r => (r.RouteCode, r.RouteDescription, r.IsDefault)));
+            // The assignment returns the new mapping's id, and the default route is found by it.
+            Assert.Equal(mapping, assigned[0].ItemRouteId);
+            var byDefault = svc.GetDefaultItemRoute("PT1");
+            Assert.Equal((mapping, b, "R-B"), (byDefault.ItemRouteId, byDefault.RouteId, byDefault.RouteCode));
 
             svc.RemoveRouteFromItem(assigned[0].ItemRouteId.ToString());
             Assert.Equal(a, Assert.Single(svc.GetItemRoutes("PT1")).RouteId);

@@ -72,7 +72,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
             var _result = _dbOps.ExecuteList<QuantitiesItems>(_connStr,
                                                         @"SELECT CODPROD AS ItemCode,D.Descrip AS WarehouseName , x.CodUbic AS WareHouseCode, Existen AS Quantity FROM SAEXIS x
                     INNER JOIN SADEPO d ON D.CodUbic = X.CodUbic where 
-                                                        D.Name like  '%' + @Name + '%' OR 
+                                                        D.Descrip like  '%' + @Name + '%' OR 
                                                         X.CodUbic like  '%' + @Name + '%'  ",
                                                         new { Name = name });
             return _result;

@@ -19,9 +19,8 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public int AssignRouteToItem(string itemCode, int routeId, bool isDefault, int priority)
         {
-            // The statement also selects the new identity, but the result comes back through
-            // ExecuteNonQuery, so what the caller receives depends on that helper.
-            return _dbOps.ExecuteNonQuery(_connStr,@"
+            // Returns the new mapping's id, selected after the insert.
+            return _dbOps.ExecuteScalar<int>(_connStr,@"
                     INSERT INTO [Delta].ProductRouteMapping (ItemCode, RouteId, IsDefault, Priority, IsActive)
                     VALUES (@itemCode, @routeId, @isDefault, @priority, 1);
                     SELECT CAST(SCOPE_IDENTITY() as int);
@@ -30,8 +29,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public ItemRoute GetDefaultItemRoute(string itemCode)
         {
-            // Reads from dbo.ItemRoutes and dbo.Routes, unlike the other queries in this class,
-            // which use the Delta tables.
             var sql = @"
                               SELECT TOP 1
                                 ir.ItemRouteId,
@@ -41,8 +38,8 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                 r.Description AS RouteDescription,
                                 r.TotalSteps,
                                 r.TotalTimeMinutes
-                            FROM [dbo].[ItemRoutes] ir
-                            INNER JOIN [dbo].[Routes] r ON ir.RouteId = r.RouteId
+                            FROM [Delta].ProductRouteMapping ir
+                            INNER JOIN [Delta].[Routes] r ON ir.RouteId = r.RouteId
                             WHERE ir.ItemCode = @ItemCode
                             AND ir.IsActive = 1
                             AND ir.IsDefault = 1

@@ -8,7 +8,7 @@ using Ralvenor.Helpers;
 namespace Ralvenor.Infrastructure.Persistence.Implementation
 {
     /// <summary>
-    /// Products come from SAPROD, but Insert and Delete address an Items table.
+    /// Products come from SAPROD, but Insert addresses an Items table; Delete removes the code from both.
     /// </summary>
     public class ItemsDao : IitemsDao
     {
@@ -20,7 +20,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         }
         public void Delete(string id)
         {
-            var query = "DELETE FROM Items WHERE code = @Id";
+            var query = "DELETE FROM Items WHERE code = @Id; DELETE FROM SAPROD WHERE CodProd = @Id";
             using (var conn = new SqlConnection(_connStr))
             {
                 conn.Execute(query, new { Id = id });
