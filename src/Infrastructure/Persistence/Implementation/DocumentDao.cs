@@ -720,8 +720,10 @@ SET DATEFORMAT YMD;
                         // "00000042". The counter is only advanced near the end of this method,
                         // after every line has been written, so both the read and the increment
                         // must stay in this transaction. If either step moves outside it, a
-                        // rollback would leave the counter and the documents out of step.
-                        using (var cmd = new SqlCommand("SELECT TOP 1 CAST(ValueInt AS VARCHAR(20)) FROM SACORRELSIS WHERE fieldname = 'PrxDesc'", conn, tx))
+                        // rollback would leave the counter and the documents out of step. The read
+                        // locks the row until the commit, so a second closing at the same moment
+                        // waits here and then reads the advanced value.
+                        using (var cmd = new SqlCommand("SELECT TOP 1 CAST(ValueInt AS VARCHAR(20)) FROM SACORRELSIS WITH (UPDLOCK, HOLDLOCK) WHERE fieldname = 'PrxDesc'", conn, tx))
                         {
                             descargoNum = Convert.ToInt32(cmd.ExecuteScalar()).ToString("D8");
                         }
@@ -901,9 +903,9 @@ SET DATEFORMAT YMD;
                         // 3. Generar Cargo (TipoOpI 'O' por Correlativo PrxCargo)
                         string cargoNum;
                         // Same pattern as the descargo: the cargo number comes from the PrxCargo
-                        // counter, is padded with "D8", and the counter is incremented only after
-                        // the cargo header and lines have been inserted.
-                        using (var cmd = new SqlCommand("SELECT TOP 1 CAST(ValueInt AS VARCHAR(20)) FROM SACORRELSIS WHERE fieldname = 'PrxCargo'", conn, tx))
+                        // counter, read under a lock held to the commit, is padded with "D8", and the
+                        // counter is incremented only after the cargo header and lines have been inserted.
+                        using (var cmd = new SqlCommand("SELECT TOP 1 CAST(ValueInt AS VARCHAR(20)) FROM SACORRELSIS WITH (UPDLOCK, HOLDLOCK) WHERE fieldname = 'PrxCargo'", conn, tx))
                         {
                             cargoNum = Convert.ToInt32(cmd.ExecuteScalar()).ToString("D8");
                         }
