@@ -114,6 +114,8 @@ namespace Ralvenor.Tests
             Assert.Contains("ORDEN: OP-7781", text);
             Assert.Contains("LEVADURA", text);
             Assert.Contains("PASO 20:", text);
+            // The legend's colour keys: ■ drawn in ZapfDingbats, where it is "n".
+            Assert.Contains("(  n)Tj", text);
         }
 
         [Fact]
@@ -239,8 +241,11 @@ namespace Ralvenor.Tests
             var service = new ProductionPlanService(db.ConnectionString);
             int id = service.SavePlan(orders, tasks, At(1, 0), At(30, 0), "Backward", "/tmp/plan.pdf", 10, 1);
             Assert.True(Assert.Single(service.GetPlan(id).Orders).IsOnTime);
-            Assert.Contains("A TIEMPO", PdfText(() => new PlanningPdfGenerator().GenerateAndOpen(orders, new List<PlanningMaterialLine>(), tasks,
-                At(1, 0), At(30, 0), "Backward")));
+            var text = PdfText(() => new PlanningPdfGenerator().GenerateAndOpen(orders, new List<PlanningMaterialLine>(), tasks,
+                At(1, 0), At(30, 0), "Backward"));
+            // ✓ drawn in ZapfDingbats, where it is "3", before the status.
+            Assert.Contains("(   3)Tj", text);
+            Assert.Contains("A TIEMPO", text);
         }
 
         [Theory, InlineData(false), InlineData(true)]

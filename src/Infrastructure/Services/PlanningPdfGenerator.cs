@@ -12,7 +12,7 @@ namespace Ralvenor.Infrastructure.Services
     public class PlanningPdfGenerator
     {
         private Font _sectionFont, _headerFont, _normalFont, _boldFont, _smallFont, _smallBoldFont, _tinyFont;
-        private Font _subtitleFont, _recipeLabelFont, _recipeTypeFont, _recipeFormulaFont, _recipeResultFont;
+        private Font _subtitleFont, _recipeLabelFont, _recipeTypeFont, _recipeFormulaFont, _recipeResultFont, _symbolFont;
 
         public PlanningPdfGenerator()
         {
@@ -30,6 +30,8 @@ namespace Ralvenor.Infrastructure.Services
             _recipeTypeFont = new Font(bb, 9, 0, new BaseColor(100, 116, 139));
             _recipeFormulaFont = new Font(bf, 10, 0, FormulaBlue);
             _recipeResultFont = new Font(bb, 10, 0, DarkText);
+            // ■, ✓ and ✗ are not in CP1252: they are drawn with the standard ZapfDingbats font.
+            _symbolFont = new Font(BaseFont.CreateFont(BaseFont.ZAPFDINGBATS, "ZapfDingbats", false), 9, 0, DarkText);
         }
 
         public string GenerateAndOpen(List<PlanningOrder> orders, List<PlanningMaterialLine> materials,
@@ -250,9 +252,9 @@ namespace Ralvenor.Infrastructure.Services
             }
 
             var legend = new Paragraph();
-            legend.Add(new Chunk("  ■", new Font(_boldFont.BaseFont, 9, 0, HolidayHeader)));
+            legend.Add(new Chunk("  ■", new Font(_symbolFont.BaseFont, 9, 0, HolidayHeader)));
             legend.Add(new Chunk(" Feriado    ", _smallFont));
-            legend.Add(new Chunk("  ■", new Font(_boldFont.BaseFont, 9, 0, WeekendHeader)));
+            legend.Add(new Chunk("  ■", new Font(_symbolFont.BaseFont, 9, 0, WeekendHeader)));
             legend.Add(new Chunk(" No laboral    ", _smallFont));
             legend.SpacingAfter = 8;
             doc.Add(legend);
@@ -638,7 +640,8 @@ namespace Ralvenor.Infrastructure.Services
                     bool onT = end <= order.DeliveryDate.Date.AddDays(1);
                     // The days late count from the start of the delivery day and TimeSpan.Days
                     // truncates, so a task ending on the day after delivery reads 1 day.
-                    tp.Add(new Chunk(onT ? "   ✓ A TIEMPO" : $"   ✗ RETRASO ({(end - order.DeliveryDate).Days} días)", new Font(_boldFont.BaseFont, 10, Font.BOLD, onT ? SuccessGreen : DangerRed)));
+                    tp.Add(new Chunk(onT ? "   ✓" : "   ✗", new Font(_symbolFont.BaseFont, 10, 0, onT ? SuccessGreen : DangerRed)));
+                    tp.Add(new Chunk(onT ? " A TIEMPO" : $" RETRASO ({(end - order.DeliveryDate).Days} días)", new Font(_boldFont.BaseFont, 10, Font.BOLD, onT ? SuccessGreen : DangerRed)));
                 }
                 totCell.AddElement(tp);
                 totTable.AddCell(totCell);
