@@ -246,6 +246,9 @@ namespace Ralvenor.Tests
             Assert.Empty(instances.GetInstancesByName("Mueb"));
             Assert.Equal(new[] { "R-1", "T-3" }, instances.GetAllRef().OrderBy(r => r));
             Assert.Equal("T-3", Assert.Single(instances.GetRefByName("T-")));
+            // Providers: the text typed filters on code, Rif or name.
+            db.Run("INSERT INTO Providers (ProviderCode, Rif, Name) VALUES ('P1', 'J-1', 'Maderas'), ('P2', 'J-2', 'Tornillos')");
+            Assert.Equal("P2", Assert.Single(Providers(db).GetProvidersByName("tornil")).ProviderCode);
         }
 
         [Fact]

@@ -21,6 +21,11 @@ namespace Ralvenor.Infrastructure.Services
             return _repo.GetProviders();
         }
 
+        public List<Providers> GetProvidersByName(string name)
+        {
+            return _repo.GetProvidersByName(name);
+        }
+
         public bool CreateProvider(Providers provider)
         {
             return _repo.CreateProvider(provider);

@@ -232,7 +232,7 @@ namespace Ralvenor.UI.Master
             List<Providers> Providers = new List<Providers>();
             if (SearchName.Length > 0)
             {
-                Providers = customerService.GetAllProviders();
+                Providers = customerService.GetProvidersByName(SearchName);
             }
             else
             {
