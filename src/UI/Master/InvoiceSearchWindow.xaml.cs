@@ -235,6 +235,8 @@ namespace Ralvenor.UI.Master
             {
                 // CIE: si la orden ya no tiene pendientes no hay nada que cerrar; no se abre
                 // la edición y se avisa en lugar de silenciar la selección.
+                d = DocService.FindPendingOrders(doc.DocumentNumber, doc.date.Date, doc.date.Date.AddDays(1))
+                                .FirstOrDefault(x => x.DocumentNumber == doc.DocumentNumber);
                 if (d == null)
                 {
                     System.Windows.MessageBox.Show("Esta orden ya no tiene ítems pendientes de cierre.",

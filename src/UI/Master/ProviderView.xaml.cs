@@ -198,10 +198,13 @@ namespace Ralvenor.UI.Master
                 Phone = txtPhone.Text.Trim(),
             };
 
-            service.CreateProvider(newProvider);
-
-            // The local list is updated only after CreateProvider returns; if it throws, the grid
+            // The local list is updated only after CreateProvider succeeds; otherwise the grid
             // never shows the record.
+            if (!service.CreateProvider(newProvider))
+            {
+                MessageBox.Show("Error al crear el proveedor", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             providers.Add(newProvider);
             RefreshGrid();
             ClearForm();
@@ -244,7 +247,14 @@ namespace Ralvenor.UI.Master
             // explicit refresh to redraw the row.
             dgProviders.Items.Refresh();
 
-            service.UpdateProvider(selectedProvider);
+            // When the update is not stored, the list is read again so it shows what is stored.
+            if (!service.UpdateProvider(selectedProvider))
+            {
+                LoadSampleData();
+                RefreshGrid();
+                MessageBox.Show("Error al actualizar el proveedor", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             MessageBox.Show("Proveedor actualizado exitosamente", "Éxito",
                 MessageBoxButton.OK, MessageBoxImage.Information);
 
@@ -270,17 +280,19 @@ namespace Ralvenor.UI.Master
 
             if (result == MessageBoxResult.Yes)
             {
-                // Code is captured first because selectedProvider is nulled before the service
-                // call.
+                // The supplier leaves the list only once the service has deleted it.
                 var providerCode = selectedProvider.ProviderCode;
+                if (!service.DeleteProvider(providerCode))
+                {
+                    MessageBox.Show("Error al eliminar el proveedor", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 providers.Remove(selectedProvider);
                 RefreshGrid();
                 ClearForm();
                 selectedProvider = null;
                 btnUpdate.IsEnabled = false;
                 btnDelete.IsEnabled = false;
-
-                service.DeleteProvider(providerCode);
 
                 MessageBox.Show("Proveedor eliminado exitosamente", "Éxito",
                     MessageBoxButton.OK, MessageBoxImage.Information);

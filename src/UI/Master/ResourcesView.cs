@@ -47,7 +47,7 @@ namespace Ralvenor.UI.Master
         private readonly string _connectionString;
         /// <summary>
         /// True between Create or Modify and a successful Save; while set, clicking the grid
-        /// changes the selection but not the fields.
+        /// changes neither the fields nor, while modifying, the record that Save updates.
         /// </summary>
         private bool _isEditing = false;
         /// <summary>
@@ -125,7 +125,7 @@ namespace Ralvenor.UI.Master
         private void dgOperarios_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var resource = dgOperarios.SelectedItem as Resource;
-            if (resource != null)
+            if (resource != null && (_isNew || !_isEditing))
             {
                 _selectedResource = resource;
                 // Si no estamos editando, mostrar los datos en los campos
@@ -203,8 +203,13 @@ namespace Ralvenor.UI.Master
             if (confirm == MessageBoxResult.Yes)
             {
                 // Row is deleted from the database before it is removed from the list; if that
-                // throws, the list stays unchanged.
-                DeleteResource(_selectedResource.Id);
+                // fails, the list stays unchanged.
+                try { DeleteResource(_selectedResource.Id); }
+                catch (Exception ex)
+                {
+                    MessageBox.Show($"Error al eliminar el registro: {ex.Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 _resourcesList.Remove(_selectedResource);
                 ClearFields();
                 SetFieldsEnabled(false);
@@ -248,7 +253,13 @@ namespace Ralvenor.UI.Master
             if (_isNew)
             {
                 // Insertar nuevo
-                int newId = InsertResource(code, desc, active);
+                int newId;
+                try { newId = InsertResource(code, desc, active); }
+                catch (Exception ex)
+                {
+                    MessageBox.Show($"Error al insertar el registro: {ex.Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 // InsertResource returns 0 when no identity comes back, which is taken as failure.
                 if (newId > 0)
                 {
@@ -273,7 +284,13 @@ namespace Ralvenor.UI.Master
                     MessageBox.Show("Error: no hay recurso seleccionado para modificar.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
-                bool updated = UpdateResource(_selectedResource.Id, code, desc, active);
+                bool updated;
+                try { updated = UpdateResource(_selectedResource.Id, code, desc, active); }
+                catch (Exception ex)
+                {
+                    MessageBox.Show($"Error al actualizar el registro: {ex.Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 // False when no row matched the Id, for example when it was deleted elsewhere; the
                 // in-memory copy then stays unchanged.
                 if (updated)

@@ -54,11 +54,11 @@ namespace Ralvenor.UI.Master
 
         private void dgSteps_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (dgSteps.SelectedItem is Step seleccionado)
+            // While modifying, a new selection leaves both _selectedStep and the form untouched,
+            // so a later save applies the form to the step being modified.
+            if (dgSteps.SelectedItem is Step seleccionado && (_isNew || !_isEditing))
             {
                 _selectedStep = seleccionado;
-                // While editing, a new selection still replaces _selectedStep but leaves the form
-                // untouched. A later save therefore applies the form to the newly selected row.
                 if (!_isEditing)
                 {
                     ShowstepData(seleccionado);
@@ -195,20 +195,23 @@ namespace Ralvenor.UI.Master
 
             if (result == MessageBoxResult.Yes)
             {
-                Deletestep(_selectedStep.Code);
-                // The row is removed from the list whatever DeleteStep returns.
+                // The row is removed from the list only when DeleteStep succeeds.
+                if (!Deletestep(_selectedStep.Code)) return;
                 _StepList.Remove(_selectedStep);
+                btnSearch_Click(sender, e);
                 ClearFields();
                 SetFieldsEnabled(false);
             }
         }
 
-        private void Deletestep(string code)
+        private bool Deletestep(string code)
         {
-            if (stepService.DeleteStep(code))
+            bool deleted = stepService.DeleteStep(code);
+            if (deleted)
                 MessageBox.Show("Paso eliminado correctamente.", "Éxito", MessageBoxButton.OK, MessageBoxImage.Information);
             else
                 MessageBox.Show("Paso al eliminar el step.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            return deleted;
         }
 
         private void btnGuardar_Click(object sender, RoutedEventArgs e)
@@ -254,6 +257,7 @@ namespace Ralvenor.UI.Master
                 {
                     Step step2 = new Step(codigo, descripcion, shortName: nombreCorto, processType: tipoProceso, baseTime: tiempoBase, batchCapacity: capacidadLote, timePerUnit: tiempoPorUnidad, unitOfMeasure: unidadMedida, workCenter: centroTrabajo, requiredOperators: operarios, isActive: activo, notes: notas);
                     _StepList.Add(step2);
+                    btnSearch_Click(sender, e);
                     dgSteps.SelectedItem = step2;
                 }
                 else
@@ -334,8 +338,8 @@ namespace Ralvenor.UI.Master
                          || p.Description.ToLower().Contains(filter))
                 .ToList();
 
-            // The grid now shows a detached list copy. Rows added or removed afterwards change
-            // _StepList but do not appear until the search is cleared.
+            // The grid now shows a detached list copy, so Crear and Borrar run the search again
+            // after changing _StepList.
             dgSteps.ItemsSource = filtered;
         }
     }

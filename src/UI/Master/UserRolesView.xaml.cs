@@ -36,6 +36,8 @@ namespace Ralvenor.UI.Master
 
         // Services
         private ReportsService _reportsService;
+        // The user whose menus and reports the grids show, set by setUser.
+        private string _userCode;
 
         public ObservableCollection<Menu> roles { get; set; }
         public ObservableCollection<ReportMenu> reports { get; set; }
@@ -148,7 +150,7 @@ namespace Ralvenor.UI.Master
 
         private void BtnAddReport_Click(object sender, RoutedEventArgs e)
         {
-            string userCode = TxtSearchUser.Text?.Trim();
+            string userCode = _userCode;
             if (string.IsNullOrEmpty(userCode))
             {
                 MessageBox.Show("Primero busca y selecciona un usuario.",
@@ -182,7 +184,7 @@ namespace Ralvenor.UI.Master
 
         private void BtnDeleteReport_Click(object sender, RoutedEventArgs e)
         {
-            string userCode = TxtSearchUser.Text?.Trim();
+            string userCode = _userCode;
             if (string.IsNullOrEmpty(userCode))
             {
                 MessageBox.Show("Primero busca y selecciona un usuario.",
@@ -236,46 +238,54 @@ namespace Ralvenor.UI.Master
             // the Menu objects through PropertyChanged bindings.
             var menuList = roles.ToList();
 
-            // Delete all existing menu rows for this user
-            string deleteSql = "DELETE FROM Delta.UserMenuAccess WHERE UserCode = @UserCode";
-            // Rows of every Type for this user are deleted here, not only 'Menu' rows. The inserts
-            // below write back only 'Menu' rows from the grid.
-            int deleteResult = ExecuteCommand(connStr, deleteSql, new { UserCode = TxtSearchUser.Text });
-
-            int result = 0;
-            // Inserts run only when the delete removed at least one row. A user with no stored
-            // rows gets nothing inserted and no message.
-            if (deleteResult > 0)
+            try
             {
-                foreach (var role in menuList)
-                {
-                    // Convert bool to int for SQL Server (0/1)
-                    int visibleVal = role.IsVisible ? 1 : 0;
-                    int enabledVal = role.IsEnabled ? 1 : 0;
-                    string sql = "INSERT INTO Delta.UserMenuAccess (UserCode, MenuCode, Description, IsVisible, IsEnabled, Type) " +
-                                 "VALUES (@UserCode, @MenuCode, @Description, @IsVisible, @IsEnabled, 'Menu')";
+                // Delete all existing menu rows for this user
+                string deleteSql = "DELETE FROM Delta.UserMenuAccess WHERE UserCode = @UserCode AND Type = 'Menu'";
+                // Only the user's 'Menu' rows are deleted here, the ones the grid shows and the
+                // inserts below write back; rows of other Types stay.
+                int deleteResult = ExecuteCommand(connStr, deleteSql, new { UserCode = _userCode });
 
-                    // Each insert opens its own connection, and no transaction spans the delete
-                    // and the inserts. A failure partway through leaves only the rows written so
-                    // far.
-                    result = ExecuteCommand(connStr, sql, new
+                int result = 0;
+                // Inserts run only when the delete removed at least one row. A user with no stored
+                // rows gets nothing inserted and no message.
+                if (deleteResult > 0)
+                {
+                    foreach (var role in menuList)
                     {
-                        UserCode = TxtSearchUser.Text,
-                        MenuCode = role.MenuCode ?? string.Empty,
-                        Description = role.Description ?? string.Empty,
-                        IsVisible = visibleVal,
-                        IsEnabled = enabledVal
-                    });
-                }
+                        // Convert bool to int for SQL Server (0/1)
+                        int visibleVal = role.IsVisible ? 1 : 0;
+                        int enabledVal = role.IsEnabled ? 1 : 0;
+                        string sql = "INSERT INTO Delta.UserMenuAccess (UserCode, MenuCode, Description, IsVisible, IsEnabled, Type) " +
+                                     "VALUES (@UserCode, @MenuCode, @Description, @IsVisible, @IsEnabled, 'Menu')";
 
-                // result holds only the count from the last insert. With an empty grid it stays 0,
-                // so no refresh and no message follow the delete.
-                if (result > 0)
-                {
-                    RefreshRoles(TxtSearchUser.Text);
-                    MessageBox.Show("Permisos de menú guardados correctamente.",
-                        "Guardar Menús", MessageBoxButton.OK, MessageBoxImage.Information);
+                        // Each insert opens its own connection, and no transaction spans the
+                        // delete and the inserts. A failure partway through leaves only the rows
+                        // written so far, and the catch below shows the error.
+                        result = ExecuteCommand(connStr, sql, new
+                        {
+                            UserCode = _userCode,
+                            MenuCode = role.MenuCode ?? string.Empty,
+                            Description = role.Description ?? string.Empty,
+                            IsVisible = visibleVal,
+                            IsEnabled = enabledVal
+                        });
+                    }
+
+                    // result holds only the count from the last insert. With an empty grid it
+                    // stays 0, so no refresh and no message follow the delete.
+                    if (result > 0)
+                    {
+                        RefreshRoles(_userCode);
+                        MessageBox.Show("Permisos de menú guardados correctamente.",
+                            "Guardar Menús", MessageBoxButton.OK, MessageBoxImage.Information);
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Error al guardar los permisos de menú:\n{ex.Message}",
+                    "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -506,9 +516,10 @@ namespace Ralvenor.UI.Master
 
         public void setUser(string code, string name)
         {
-            // The chosen code is written into the search box. The save, add and delete handlers
-            // later read the user code from this box.
+            // The chosen code is written into the search box and kept in _userCode, which the
+            // save, add and delete handlers read.
             TxtSearchUser.Text = code;
+            _userCode = code;
             RefreshRoles(code);
             RefreshReportAccessByUser(code);
         }

@@ -268,8 +268,8 @@ namespace Ralvenor.UI.Master
             await this.Dispatcher.InvokeAsync(() =>
             {
                 // On an empty result nothing is selected, so the detail panel keeps whatever it
-                // showed before.
-                if (dgItems.Items.Count > 0)
+                // showed before; nor while a new item is being created, whose form stays blank.
+                if (dgItems.Items.Count > 0 && !_isCreatingNew)
                 {
                     dgItems.SelectedIndex = 0;
                     dgItems.Focus();
@@ -426,7 +426,7 @@ namespace Ralvenor.UI.Master
         /// </summary>
         private void Create()
         {
-            // Mark as creating NEW item - this controls how SelectionChanged behaves
+            // Mark as creating NEW item - a load (GetItems) then selects no row
             _isCreatingNew = true;
 
             EnableControls();
@@ -569,7 +569,6 @@ namespace Ralvenor.UI.Master
             btnCreate.IsEnabled = true;
             btnModify.IsEnabled = true;
             btnSave.Visibility = Visibility.Hidden;
-            txtCode.IsEnabled = true;
             _isCreatingNew = false;
             btnAgregarMaterial.IsEnabled = false;
             btnEliminarMaterial.IsEnabled = false;

@@ -150,6 +150,7 @@ namespace Ralvenor.UI.Master
                     if (originalPageImage != null)
                     {
                         originalPageImage.Dispose();
+                        originalPageImage = null;
                     }
                     // Rendered once per page at 150 DPI, so an A4 page (8.27 x 11.69 in) gives
                     // about 1240 x 1754 pixels before zoom.
