@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Transactions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -240,46 +241,50 @@ namespace Ralvenor.UI.Master
 
             try
             {
-                // Delete all existing menu rows for this user
-                string deleteSql = "DELETE FROM Delta.UserMenuAccess WHERE UserCode = @UserCode AND Type = 'Menu'";
-                // Only the user's 'Menu' rows are deleted here, the ones the grid shows and the
-                // inserts below write back; rows of other Types stay.
-                int deleteResult = ExecuteCommand(connStr, deleteSql, new { UserCode = _userCode });
-
                 int result = 0;
-                // Inserts run only when the delete removed at least one row. A user with no stored
-                // rows gets nothing inserted and no message.
-                if (deleteResult > 0)
+                // The delete and the inserts run in one transaction: a failure partway through
+                // leaves the user's stored rows as they were.
+                using (var scope = new TransactionScope())
                 {
-                    foreach (var role in menuList)
-                    {
-                        // Convert bool to int for SQL Server (0/1)
-                        int visibleVal = role.IsVisible ? 1 : 0;
-                        int enabledVal = role.IsEnabled ? 1 : 0;
-                        string sql = "INSERT INTO Delta.UserMenuAccess (UserCode, MenuCode, Description, IsVisible, IsEnabled, Type) " +
-                                     "VALUES (@UserCode, @MenuCode, @Description, @IsVisible, @IsEnabled, 'Menu')";
+                    // Delete all existing menu rows for this user
+                    string deleteSql = "DELETE FROM Delta.UserMenuAccess WHERE UserCode = @UserCode AND Type = 'Menu'";
+                    // Only the user's 'Menu' rows are deleted here, the ones the grid shows and the
+                    // inserts below write back; rows of other Types stay.
+                    int deleteResult = ExecuteCommand(connStr, deleteSql, new { UserCode = _userCode });
 
-                        // Each insert opens its own connection, and no transaction spans the
-                        // delete and the inserts. A failure partway through leaves only the rows
-                        // written so far, and the catch below shows the error.
-                        result = ExecuteCommand(connStr, sql, new
+                    // Inserts run only when the delete removed at least one row. A user with no stored
+                    // rows gets nothing inserted and no message.
+                    if (deleteResult > 0)
+                    {
+                        foreach (var role in menuList)
                         {
-                            UserCode = _userCode,
-                            MenuCode = role.MenuCode ?? string.Empty,
-                            Description = role.Description ?? string.Empty,
-                            IsVisible = visibleVal,
-                            IsEnabled = enabledVal
-                        });
-                    }
+                            // Convert bool to int for SQL Server (0/1)
+                            int visibleVal = role.IsVisible ? 1 : 0;
+                            int enabledVal = role.IsEnabled ? 1 : 0;
+                            string sql = "INSERT INTO Delta.UserMenuAccess (UserCode, MenuCode, Description, IsVisible, IsEnabled, Type) " +
+                                         "VALUES (@UserCode, @MenuCode, @Description, @IsVisible, @IsEnabled, 'Menu')";
 
-                    // result holds only the count from the last insert. With an empty grid it
-                    // stays 0, so no refresh and no message follow the delete.
-                    if (result > 0)
-                    {
-                        RefreshRoles(_userCode);
-                        MessageBox.Show("Permisos de menú guardados correctamente.",
-                            "Guardar Menús", MessageBoxButton.OK, MessageBoxImage.Information);
+                            // Each insert opens its own connection, inside the transaction above.
+                            result = ExecuteCommand(connStr, sql, new
+                            {
+                                UserCode = _userCode,
+                                MenuCode = role.MenuCode ?? string.Empty,
+                                Description = role.Description ?? string.Empty,
+                                IsVisible = visibleVal,
+                                IsEnabled = enabledVal
+                            });
+                        }
                     }
+                    scope.Complete();
+                }
+
+                // result holds only the count from the last insert. With an empty grid it
+                // stays 0, so no refresh and no message follow the delete.
+                if (result > 0)
+                {
+                    RefreshRoles(_userCode);
+                    MessageBox.Show("Permisos de menú guardados correctamente.",
+                        "Guardar Menús", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }
             catch (Exception ex)
