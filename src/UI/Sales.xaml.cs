@@ -360,47 +360,44 @@ namespace Ralvenor.UI
         {
             try
             {
-                if (ItemsList.Count > 0)
+                Taxable = 0;
+                Exempt = 0;
+                Total = 0;
+                Tax = 0;
+
+                foreach (var item in ItemsList)
                 {
-                    Taxable = 0;
-                    Exempt = 0;
-                    Total = 0;
-                    Tax = 0;
-
-                    foreach (var item in ItemsList)
+                    decimal stock = itemsService.GetQuantity(item.Code);
+                    if (item.IsTax)
                     {
-                        decimal stock = itemsService.GetQuantity(item.Code);
-                        if (item.IsTax)
-                        {
-                            // Prices are stored with the 16% tax included, so the base is taken
-                            // out first. Example: Price 116, Quantity 2 gives Taxable 100 × 2 =
-                            // 200 and Tax 16 × 2 = 32.
-                            Taxable += item.Price / 1.16m * item.Quantity;
-                            Tax += item.Price / 1.16m * 0.16m * item.Quantity;
+                        // Prices are stored with the 16% tax included, so the base is taken
+                        // out first. Example: Price 116, Quantity 2 gives Taxable 100 × 2 =
+                        // 200 and Tax 16 × 2 = 32.
+                        Taxable += item.Price / 1.16m * item.Quantity;
+                        Tax += item.Price / 1.16m * 0.16m * item.Quantity;
 
-                        }
-                        else
-                        {
-                            // Exempt lines carry no tax, so their price counts in full.
-                            Exempt += item.Price * item.Quantity;
-
-                        }
-                        // Total adds each row's own Total property, not Taxable + Tax + Exempt
-                        // computed here.
-                        Total += item.Total;
                     }
+                    else
+                    {
+                        // Exempt lines carry no tax, so their price counts in full.
+                        Exempt += item.Price * item.Quantity;
 
-                    // Amounts are formatted with es-EC culture rather than the machine's culture,
-                    // so the separators stay the same on every workstation.
-                    var culture = new CultureInfo("es-EC");
-                    TotalTextBlock.Text = Total.ToString("N2", culture);
-                    TaxableTextBlock.Text = Taxable.ToString("N2", culture);
-                    TaxTextBlock.Text = Tax.ToString("N2", culture);
-                    ExemptTextBlock.Text = Exempt.ToString("N2", culture);
-                    // Amount is the sum before tax: Taxable plus Exempt.
-                    AmountTextBlock.Text = (Taxable + Exempt).ToString("N2", culture);
-                    CountItemsTextBlock.Text = ItemsList.Count.ToString("N2", culture);
+                    }
+                    // Total adds each row's own Total property, not Taxable + Tax + Exempt
+                    // computed here.
+                    Total += item.Total;
                 }
+
+                // Amounts are formatted with es-EC culture rather than the machine's culture,
+                // so the separators stay the same on every workstation.
+                var culture = new CultureInfo("es-EC");
+                TotalTextBlock.Text = Total.ToString("N2", culture);
+                TaxableTextBlock.Text = Taxable.ToString("N2", culture);
+                TaxTextBlock.Text = Tax.ToString("N2", culture);
+                ExemptTextBlock.Text = Exempt.ToString("N2", culture);
+                // Amount is the sum before tax: Taxable plus Exempt.
+                AmountTextBlock.Text = (Taxable + Exempt).ToString("N2", culture);
+                CountItemsTextBlock.Text = ItemsList.Count.ToString("N2", culture);
             }
             catch (Exception ex)
             {

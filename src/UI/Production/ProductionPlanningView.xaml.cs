@@ -128,8 +128,9 @@ namespace Ralvenor.UI.Production
             {
                 var orders = _planningService.LoadOrdersByDateRange(dpFechaDesde.SelectedDate.Value, dpFechaHasta.SelectedDate.Value);
                 // The same collection instance is reused so the grid binding stays valid; only its
-                // contents are replaced.
+                // contents are replaced. Materials exploded for the old orders are dropped with them.
                 _orders.Clear();
+                _materials = new List<PlanningMaterialLine>();
                 foreach (var o in orders)
                 {
                     // Each order is subscribed so ticking a grid checkbox refreshes the summary
@@ -170,9 +171,13 @@ namespace Ralvenor.UI.Production
         /// </summary>
         private void Filters_Changed(object sender, RoutedEventArgs e) { UpdateSummary(); }
 
+        /// <summary>
+        /// A selection change clears the validated materials, as Limpiar does, so the next plan
+        /// explodes the BOM again for the new selection.
+        /// </summary>
         private void Order_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "IsSelected") UpdateSummary();
+            if (e.PropertyName == "IsSelected") { _materials = new List<PlanningMaterialLine>(); UpdateSummary(); }
         }
 
         private void UpdateSummary()
@@ -218,9 +223,9 @@ namespace Ralvenor.UI.Production
                 // the plan share the same material lines.
                 _materials = _planningService.ExplodeBOM(selected);
 
-                // Shortages count material lines, while matUnique counts distinct codes, so a code
-                // repeated across orders can count more than once as a shortage.
-                int shortages = _materials.Count(m => m.HasShortage);
+                // Shortages and matUnique both count distinct codes, so a code short in several
+                // orders counts once.
+                int shortages = _materials.Where(m => m.HasShortage).Select(m => m.MaterialCode).Distinct().Count();
                 int matUnique = _materials.Select(m => m.MaterialCode).Distinct().Count();
 
                 if (shortages > 0)
@@ -277,8 +282,8 @@ namespace Ralvenor.UI.Production
                 DateTime dateFrom = dpFechaDesde.SelectedDate ?? DateTime.Today;
                 DateTime dateTo = dpFechaHasta.SelectedDate ?? DateTime.Today.AddDays(30);
 
-                // Materials from an earlier validation are reused as they are, even if the
-                // selection changed since then, unless Limpiar has cleared them.
+                // Materials from an earlier validation are reused while the selection stays the
+                // same; a selection change, a reload or Limpiar clears them.
                 if (_materials == null || _materials.Count == 0)
                     _materials = _planningService.ExplodeBOM(selected);
 

@@ -52,7 +52,8 @@ namespace Ralvenor.UI.Reports
 
         /// <summary>
         /// Reads the definition and builds the inputs before the title is set. If loading fails,
-        /// the error handler in LoadParameters calls Close while the constructor is still running.
+        /// the error handler in LoadParameters calls Close while the constructor is still running
+        /// and GetParameters returns null, so the caller does not show the closed window.
         /// </summary>
         public ReportParametersWindow(string reportFilePath, string name, string description)
         {
@@ -68,8 +69,8 @@ namespace Ralvenor.UI.Reports
         }
 
         /// <summary>
-        /// Returns the live list rather than a copy. It is null if the file type was rejected
-        /// before any reader ran.
+        /// Returns the live list rather than a copy. It is null if the parameters could not be
+        /// loaded (the window is then already closed).
         /// </summary>
         public List<ReportParameter> GetParameters()
         {
@@ -113,7 +114,9 @@ namespace Ralvenor.UI.Reports
             {
                 MessageBox.Show($"Error loading parameters: {ex.Message}",
                     "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                // The error is reported in a message box instead of being thrown to the caller.
+                // The error is reported in a message box instead of being thrown to the caller, which
+                // learns of it through GetParameters.
+                _parameters = null;
                 Close();
             }
         }

@@ -24,7 +24,7 @@ namespace Ralvenor.UI.Reports
 
         /// <summary>
         /// Page sizes load before the saved values so that txtWidth and txtHeight end up with the
-        /// config's millimetres rather than the A4 preset.
+        /// config's millimetres rather than the preset's.
         /// </summary>
         private void PrintOptionsWindow_Loaded(object sender, RoutedEventArgs e)
         {
@@ -73,9 +73,10 @@ namespace Ralvenor.UI.Reports
                 cmbPageSize.Items.Add(item);
             }
 
-            // Always starts on A4 whatever PageSizeName says, and the size boxes stay disabled, so
-            // a custom size only shows until the list is used again.
-            cmbPageSize.SelectedIndex = 0;
+            // Starts on the saved PageSizeName (A4 when it is not listed), so a custom size keeps
+            // its boxes unlocked.
+            cmbPageSize.SelectedItem = cmbPageSize.Items.Cast<ComboBoxItem>()
+                .FirstOrDefault(i => (string)i.Tag == PrintConfig.PageSizeName) ?? cmbPageSize.Items[0];
         }
 
         private void LoadConfigValues()
@@ -84,8 +85,8 @@ namespace Ralvenor.UI.Reports
             txtHeight.Text = PrintConfig.PageHeightMm.ToString();
 
             string dpiValue = PrintConfig.Dpi.ToString();
-            // A DPI not in the list (150, 300, 600) leaves nothing selected, and OK would then
-            // fail on the null item.
+            // A DPI not in the list (150, 300, 600) leaves nothing selected, and validation then
+            // asks for one.
             foreach (ComboBoxItem item in cmbDpi.Items)
             {
                 if (item.Content.ToString() == dpiValue)
@@ -169,6 +170,12 @@ namespace Ralvenor.UI.Reports
             if (cmbPrinters.SelectedItem == null)
             {
                 MessageBox.Show("Seleccione una impresora.", "Validación", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return false;
+            }
+
+            if (cmbDpi.SelectedItem == null)
+            {
+                MessageBox.Show("Seleccione una resolución.", "Validación", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
             }
 
