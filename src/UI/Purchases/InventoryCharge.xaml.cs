@@ -483,12 +483,19 @@ namespace Ralvenor.UI.Purchases
             {
                 if (sender is TextBox textBox)
                 {
+                    // A comma typed as the decimal separator, as the local culture writes it, is
+                    // taken as the point that the grid's binding and the parsing below read.
+                    textBox.Text = textBox.Text.Replace(',', '.');
                     var binding = textBox.GetBindingExpression(TextBox.TextProperty);
                     binding?.UpdateSource();
 
                     // The source is updated and the cell committed before navigating, so the item
                     // holds the typed value when the price window or the closing checks read it.
+                    // _isNavigating keeps DataGrid_CellEditEnding from moving on as well: the
+                    // navigation below is the only one, so no row is skipped.
+                    _isNavigating = true;
                     dgProductos.CommitEdit(DataGridEditingUnit.Cell, true);
+                    _isNavigating = false;
 
                     if (_lastEditedColumn != null)
                     {
@@ -497,9 +504,8 @@ namespace Ralvenor.UI.Purchases
                         if (propertyPath == "Price")
                         {
                             var selectedItem = dgProductos.SelectedItem as DtoDocItems;
-                            // Parsing uses the invariant culture, so a comma decimal such as "1,5"
-                            // is read with NumberStyles.Any as a thousands separator and does not
-                            // give 1.5.
+                            // The text holds a point as decimal separator (a comma was turned into
+                            // one above), so "1,5" gives 1.5.
                             if (selectedItem != null && decimal.TryParse(textBox.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal newPrice))
                             {
                                 PriceUpdateWindow priceWindow = new PriceUpdateWindow(
@@ -645,9 +651,16 @@ namespace Ralvenor.UI.Purchases
             }
             else if (e.Key == Key.F8)
             {
-                // F8 and F4 both delete the selected line, even though the closing-mode help text
-                // refers to F8.
-                DeleteItemDt();
+                // In closing mode F8 loads an order, as its help text says; elsewhere it deletes
+                // the selected line, like F4.
+                if (_isCierreMode)
+                {
+                    LoadDocs(sender, e);
+                }
+                else
+                {
+                    DeleteItemDt();
+                }
             }
             else if (e.Key == Key.F5)
             {
@@ -915,8 +928,7 @@ namespace Ralvenor.UI.Purchases
                 item.IsVehicle
             )).ToList();
 
-            // The totals come from the last DataGrid_AnyChange run. If the list was emptied, they
-            // are the values from before it was emptied.
+            // The totals come from the last DataGrid_AnyChange run.
             Document doc = new Document(
                 DocumentNumber,
                 _type,
@@ -1087,8 +1099,7 @@ namespace Ralvenor.UI.Purchases
         {
             try
             {
-                // With an empty list the totals and the item count are left as they were. They
-                // only go back to zero through Clear.
+                // With an empty list the totals and the item count go back to zero.
                 if (ItemsList.Count > 0)
                 {
                     Taxable = 0;
@@ -1121,6 +1132,14 @@ namespace Ralvenor.UI.Purchases
                     // This is the line count formatted with two decimals in es-EC culture, so
                     // three lines show as "3,00". It is not a sum of quantities.
                     txtTotalArticulos.Text = ItemsList.Count.ToString("N2", culture);
+                }
+                else
+                {
+                    Taxable = 0;
+                    Exempt = 0;
+                    Total = 0;
+                    Tax = 0;
+                    txtTotalArticulos.Text = 0.ToString("N2", new CultureInfo("es-EC"));
                 }
             }
             catch (Exception ex)

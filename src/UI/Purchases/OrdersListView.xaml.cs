@@ -100,7 +100,11 @@ namespace Ralvenor.UI.Purchases
             {
                 string docNumber = SqlText(item.Info.DocumentNumber);
                 DatabaseOperations _dbO = new DatabaseOperations();
+                // One batch in one transaction: if any statement fails (or times out), XACT_ABORT
+                // rolls all back, so committed stock is never released without closing the order.
                 _dbO.ExecuteNonQuery(_cnStr, @"
+                        SET XACT_ABORT ON;
+                        BEGIN TRANSACTION;
                         WITH
 	                        DOCS AS (
                         SELECT L.ComponentItemCode, SUM(I.Cantidad) AS Cnt, P.CodUbic2 FROM SAITEMOPI I
@@ -111,13 +115,10 @@ namespace Ralvenor.UI.Purchases
                         UPDATE SX
                         SET SX.CantCom = CantCom - Cnt
                         FROM SAEXIS SX
-                        INNER JOIN DOCS D ON D.CODUBIC2 = SX.CodUbic AND SX.CodProd = D.ComponentItemCode
-");
-
-
-                _dbO.ExecuteNonQuery(_cnStr, @"
+                        INNER JOIN DOCS D ON D.CODUBIC2 = SX.CodUbic AND SX.CodProd = D.ComponentItemCode;
                         update SAOPEI set IsClose=1, UpdatedAt=getdate() WHERE NUMEROD = '" + docNumber + @"' AND TIPOOPI = 'S'
                         update saitemopi set cantidado = cantidad WHERE NUMEROD = '" + docNumber + @"' AND TIPOOPI = 'S'                            
+                        COMMIT TRANSACTION;
 ");
             }
         }

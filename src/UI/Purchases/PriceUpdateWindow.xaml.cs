@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Ralvenor.Helpers;
 using Ralvenor.Infrastructure.Services;
 
 namespace Ralvenor.UI.Purchases
@@ -155,9 +156,18 @@ namespace Ralvenor.UI.Purchases
                 // If no item matches _itemCode, nothing is shown and the dialog stays open.
                 if (item != null)
                 {
-                    // Only the cost is written to the record here.
+                    // UpdateItems writes the cost; the prices entered, with and without tax, go to
+                    // SAPROD's Precio1..3 and PrecioI1..3, where the items are read from.
                     item.Cost = _newCost;
-                    bool success = _itemsService.UpdateItems(item);
+                    bool success = _itemsService.UpdateItems(item)
+                        && new DatabaseOperations().ExecuteNonQuery(new DataBaseConnection().GetSQLConnectionString(),
+                            "UPDATE SAPROD SET Precio1 = @P1, Precio2 = @P2, Precio3 = @P3, PrecioI1 = @PI1, PrecioI2 = @PI2, PrecioI3 = @PI3 WHERE CodProd = @Code",
+                            new
+                            {
+                                P1 = decimal.Parse(txtPrecio1.Text), P2 = decimal.Parse(txtPrecio2.Text), P3 = decimal.Parse(txtPrecio3.Text),
+                                PI1 = decimal.Parse(txtPrecioRef1.Text), PI2 = decimal.Parse(txtPrecioRef2.Text), PI3 = decimal.Parse(txtPrecioRef3.Text),
+                                Code = _itemCode
+                            }) > 0;
 
                     if (success)
                     {

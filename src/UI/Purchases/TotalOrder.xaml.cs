@@ -231,9 +231,9 @@ namespace Ralvenor.UI.Purchases
         private void Click_Save(object sender, RoutedEventArgs e)
         {
 
-            // Only the warehouse is required. With no date picked,
-            // SelectedDate.GetValueOrDefault() gives the default DateTime.
-            if (string.IsNullOrEmpty(TbWarehouse.Text))
+            // The warehouse is required, and the date too where a document is saved with it
+            // (closing mode does not use it).
+            if (string.IsNullOrEmpty(TbWarehouse.Text) || (!_isCierreMode && DpArrival.SelectedDate == null))
             {
                 MessageBox.Show("Por favor, complete los campos obligatorios. Fecha y Deposito", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
@@ -266,11 +266,15 @@ namespace Ralvenor.UI.Purchases
                 _document.WarehouseCode = TbWarehouse.Text;
                 _document.date = DpArrival.SelectedDate.GetValueOrDefault();
 
-                // The number is read before the save and stamped on the document. The counter
-                // itself is not advanced until the save has gone through.
-                var correlative = _inventory.getCorrelative(field);
-
-                _document.DocumentNumber = correlative;
+                // The number is taken and the counter advanced in one UPDATE, so two stations
+                // saving at once never get the same number. A save that fails leaves it unused.
+                using (var connection = new SqlConnection(ConnStr))
+                using (var command = new SqlCommand("DECLARE @v INT; UPDATE SACORRELSIS SET @v = VALUEINT, VALUEINT = VALUEINT + 1 WHERE FIELDNAME = @field; SELECT @v;", connection))
+                {
+                    command.Parameters.AddWithValue("@field", field);
+                    connection.Open();
+                    _document.DocumentNumber = Convert.ToInt32(command.ExecuteScalar()).ToString("D8");
+                }
 
                 if (DocService.AddDocument(_document))
                 {
@@ -281,12 +285,6 @@ namespace Ralvenor.UI.Purchases
                         CommitStock(_document.DocumentNumber);
                     }
                     _inventory.Clear();
-                    // The counter is advanced only after AddDocument succeeds, so a failed save
-                    // leaves the number from the earlier read free for the next document. The
-                    // increment is a separate statement, not part of the save.
-                    ExecuteNonQueryWithParameters("UPDATE SACORRELSIS SET VALUEINT = VALUEINT +  1 WHERE FIELDNAME = @field ",
-                        new SqlParameter("@field", field));
-
                     _inventory.getCorrelative(field);
                     printDoc(_document);
 
