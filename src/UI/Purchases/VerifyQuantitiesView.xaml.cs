@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
-using Dapper;
+using System.Transactions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -41,19 +40,22 @@ namespace Ralvenor.UI.Purchases
         private void Click_Save(object sender, RoutedEventArgs e)
         {
             DataBaseConnection dbCnn = new DataBaseConnection();
+            DatabaseOperations _dbo = new DatabaseOperations();
+            InventoryService _inventoryService = new InventoryService(
+                new InventoryRepository(
+                    new Infrastructure.Persistence.Implementation.InventoryDao(dbCnn.GetSQLConnectionString())
+                    )
+                );
 
             string docNumber = Convert.ToString(_documentItem.Info.DocumentNumber)?.Replace("'", "''");
 
             // Todo el guardado va en una sola transacción: si algo falla, nada queda aplicado y la
             // orden sigue pendiente, así que guardarla otra vez no descuenta dos veces.
-            using (var conn = new SqlConnection(dbCnn.GetSQLConnectionString()))
+            using (var scope = new TransactionScope())
             {
-                conn.Open();
-                using (var tx = conn.BeginTransaction())
-                {
-                    conn.Execute("UPDATE SAITEMOPI SET CANTIDADA = CANTIDAD WHERE NumeroD = '"+ docNumber + "' AND TipoOpI ='S'", null, tx);
+                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAITEMOPI SET CANTIDADA = CANTIDAD WHERE NumeroD = '"+ docNumber + "' AND TipoOpI ='S'");
 
-                    conn.Execute(@"
+                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), @"
                         WITH
 	                        DOCS AS (
                         SELECT L.ComponentItemCode, SUM(I.Cantidad) AS Cnt, P.CodUbic2 FROM SAITEMOPI I
@@ -65,27 +67,16 @@ namespace Ralvenor.UI.Purchases
                         SET SX.CantCom = CantCom - Cnt
                         FROM SAEXIS SX
                         INNER JOIN DOCS D ON D.CODUBIC2 = SX.CodUbic AND SX.CodProd = D.ComponentItemCode
-", null, tx);
+");
 
-                    foreach( DocumentItems item in this.Items)
-                    {
-                        // La suma a existencia de InventoryDao.UpdateQuantity, aquí dentro de la transacción.
-                        conn.Execute(@"
-        MERGE INTO SAEXIS AS Target
-        USING (SELECT @ItemCode AS ItemCode, @WarehouseCode AS WarehouseCode, @Quantity AS QuantityDelta) AS Source
-        ON (Target.Codprod = Source.ItemCode AND Target.CodUbic = Source.WarehouseCode)
-        WHEN MATCHED THEN
-            UPDATE SET Target.Existen = Target.Existen + Source.QuantityDelta
-        WHEN NOT MATCHED THEN
-            INSERT (Codprod, Codubic, Existen)
-            VALUES (Source.ItemCode, Source.WarehouseCode, Source.QuantityDelta);",
-                            new { ItemCode = item.Code, WarehouseCode = _documentItem.Info.WarehouseCode, Quantity = item.Quantity }, tx);
-                    }
-
-
-                    conn.Execute("UPDATE SAOPEI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; UPDATE SAITEMOPI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; ", null, tx);
-                    tx.Commit();
+                foreach( DocumentItems item in this.Items)
+                {
+                    _inventoryService.UpdateInventoryQuantity(item.Code, _documentItem.Info.WarehouseCode, item.Quantity);
                 }
+
+
+                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAOPEI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; UPDATE SAITEMOPI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; ");
+                scope.Complete();
             }
 
             _view.LoadDocuments();
