@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Transactions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -48,9 +49,13 @@ namespace Ralvenor.UI.Purchases
 
             string docNumber = Convert.ToString(_documentItem.Info.DocumentNumber)?.Replace("'", "''");
 
-            _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAITEMOPI SET CANTIDADA = CANTIDAD WHERE NumeroD = '"+ docNumber + "' AND TipoOpI ='S'");
+            // Todo el guardado va en una sola transacción: si algo falla, nada queda aplicado y la
+            // orden sigue pendiente, así que guardarla otra vez no descuenta dos veces.
+            using (var scope = new TransactionScope())
+            {
+                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAITEMOPI SET CANTIDADA = CANTIDAD WHERE NumeroD = '"+ docNumber + "' AND TipoOpI ='S'");
 
-            _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), @"
+                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), @"
                         WITH
 	                        DOCS AS (
                         SELECT L.ComponentItemCode, SUM(I.Cantidad) AS Cnt, P.CodUbic2 FROM SAITEMOPI I
@@ -64,13 +69,15 @@ namespace Ralvenor.UI.Purchases
                         INNER JOIN DOCS D ON D.CODUBIC2 = SX.CodUbic AND SX.CodProd = D.ComponentItemCode
 ");
 
-            foreach( DocumentItems item in this.Items)
-            {
-                _inventoryService.UpdateInventoryQuantity(item.Code, _documentItem.Info.WarehouseCode, item.Quantity);
+                foreach( DocumentItems item in this.Items)
+                {
+                    _inventoryService.UpdateInventoryQuantity(item.Code, _documentItem.Info.WarehouseCode, item.Quantity);
+                }
+
+
+                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAOPEI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; UPDATE SAITEMOPI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; ");
+                scope.Complete();
             }
-
-
-            _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAOPEI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; UPDATE SAITEMOPI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; ");
 
             _view.LoadDocuments();
             this.Close();
