@@ -1043,8 +1043,8 @@ SET DATEFORMAT YMD;
         }
 
         /// <summary>
-        /// Posts a stock discharge ('P', sign -1) that uses the caller's document number. Unlike
-        /// CloseOrder, it does not read PrxDesc, but it still increments PrxDesc at the end.
+        /// Posts a stock discharge ('P', sign -1). Like CloseOrder, it reads PrxDesc under a lock
+        /// held to the commit, stamps that number on the document and increments PrxDesc at the end.
         /// </summary>
         public bool InsertDischarge(Document d, string warehouseCode)
         {
@@ -1088,6 +1088,13 @@ SET DATEFORMAT YMD;
                                 );
                                 return false;
                             }
+                        }
+
+                        // The number the screen showed may have been taken by another station
+                        // since; the one read here, locked to the commit, is the one saved.
+                        using (var cmd = new SqlCommand("SELECT TOP 1 ValueInt FROM SACORRELSIS WITH (UPDLOCK, HOLDLOCK) WHERE fieldname = 'PrxDesc'", conn, tx))
+                        {
+                            d.DocumentNumber = Convert.ToInt32(cmd.ExecuteScalar()).ToString("D8");
                         }
 
                         // Cabecera SAOPEI (TipoOpI = 'P' = Producción/Requisición, Signo = -1)
