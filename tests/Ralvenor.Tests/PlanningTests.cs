@@ -315,7 +315,7 @@ namespace Ralvenor.Tests
             try
             {
                 var deadline = DateTime.Now.AddSeconds(10);
-                while (!File.Exists(log) && DateTime.Now < deadline) Thread.Sleep(100);
+                while ((!File.Exists(log) || new FileInfo(log).Length == 0) && DateTime.Now < deadline) Thread.Sleep(100);
                 Assert.Equal(new[] { path }, File.ReadAllLines(log));
                 var reader = new PdfReader(path);
                 var text = new StringBuilder();
