@@ -57,8 +57,8 @@ namespace Ralvenor.UI.Master
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // If this fails, _reportsService stays null. Add and Delete then throw inside their
-            // try blocks, and the user sees the exception message instead of the window closing.
+            // If this fails, the user sees the cause and _reportsService stays null, so Add and
+            // Delete then throw inside their try blocks instead of the window closing.
             InitializeServices();
             // Printers must be loaded before the station parameters. SetComboBoxValue searches the
             // combo items and relies on index 0 being the blank option.
@@ -78,6 +78,8 @@ namespace Ralvenor.UI.Master
             catch (Exception ex)
             {
                 Debug.WriteLine($"Error initializing services: {ex.Message}");
+                MessageBox.Show($"Error al inicializar los servicios:\n{ex.Message}",
+                    "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -164,8 +164,7 @@ namespace Ralvenor.UI.Purchases
                     TxtTypeName.Text = "Orden de Produccion Nro";
                     VisibilityCellCostAndTotal();
                     // getCorrelative is called before fieldname is set. Clear later reuses
-                    // fieldname to reload the number only for ORD and DES, so AJU and CAR keep
-                    // their first number after a clear.
+                    // fieldname to reload the number.
                     getCorrelative("PrxOrd");
                     fieldname = "PrxOrd";
                     _type = "S";
@@ -177,6 +176,7 @@ namespace Ralvenor.UI.Purchases
                     TxtTypeName.Text = "Ajuste Nro";
                     VisibilityCellCostAndTotal();
                     getCorrelative("AJU");
+                    fieldname = "AJU";
                     break;
                 case "DES":
                     TxtTypeName.Text = "Descargo Nro";
@@ -192,6 +192,7 @@ namespace Ralvenor.UI.Purchases
                     TxtTypeName.Text = "Cargo Nro";
                     VisibilityCellCostAndTotal();
                     getCorrelative("CAR");
+                    fieldname = "CAR";
                     break;
                 case "CIE":
                     TxtTypeName.Text = "Cierre de Orden Nro";
