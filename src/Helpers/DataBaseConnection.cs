@@ -91,8 +91,7 @@ namespace Ralvenor.Helpers
                                 connectionString = new DbConnectionStringBuilder { { "Data Source", dataSource }, { "Initial Catalog", catalog }, { "User ID", user }, { "Password", password }, { "TrustServerCertificate", "True" } }.ConnectionString;
                                 break;
                             case 2: // SQL Server Express (autenticación de Windows)
-                                string strAuxConn = "Data Source=.;Initial Catalog=" + catalog + ";Integrated Security=True;TrustServerCertificate=True;";
-                                connectionString = strAuxConn;
+                                connectionString = "Data Source=.;Initial Catalog=" + catalog + ";Integrated Security=True;TrustServerCertificate=True;";
                                 break;
                         }
 
@@ -153,8 +152,7 @@ namespace Ralvenor.Helpers
                                 connectionString = dataSource + ";" + catalog + ";" + user + ";" + password + ";" + "No";
                                 break;
                             case 2: // SQL Server Express (autenticación de Windows)
-                                string strAuxConn = "Data Source=.;Initial Catalog=" + catalog + ";Integrated Security=True;TrustServerCertificate=True;";
-                                connectionString = strAuxConn;
+                                connectionString = "Data Source=.;Initial Catalog=" + catalog + ";Integrated Security=True;TrustServerCertificate=True;";
                                 break;
                         }
 
@@ -217,8 +215,7 @@ namespace Ralvenor.Helpers
                                 conn = new SqlConnection { ConnectionString = strConn };
                                 break;
                             case 2: // SQL Server Express (autenticación de Windows)
-                                string strAuxConn = "Data Source=.;Initial Catalog=" + catalog + ";Integrated Security=True;TrustServerCertificate=True;";
-                                conn = new SqlConnection { ConnectionString = strAuxConn };
+                                conn = new SqlConnection { ConnectionString = "Data Source=.;Initial Catalog=" + catalog + ";Integrated Security=True;TrustServerCertificate=True;" };
                                 break;
                         }
 

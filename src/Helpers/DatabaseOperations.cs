@@ -100,9 +100,7 @@ namespace Ralvenor.Helpers
                 {
                     try
                     {
-                        decimal resultado = 0;
-                        resultado = Convert.ToDecimal(cmd.ExecuteScalar());
-                        return resultado;
+                        return Convert.ToDecimal(cmd.ExecuteScalar());
                     }
                     catch (Exception)
                     {

@@ -50,11 +50,9 @@ namespace Ralvenor.Helpers
             string ParameterValue = cparams.Paravalues; // para ImprimirRPT
             string Operator = cparams.Paraoperator;    // para ImprimirRPT
 
-            string Connection = connectionString;
-            string Path = reportPath;
             string View = ObtenerViewPorDestino(destino);
 
-            var ap = ImprimirRPT(connectionString, source, reportPath, destino, value, Parameters, ParameterValue, Operator, View);
+            ImprimirRPT(connectionString, source, reportPath, destino, value, Parameters, ParameterValue, Operator, View);
         }
 
         /// <summary>
