@@ -110,13 +110,13 @@ namespace Ralvenor.Helpers
             }
         }
 
-        public dynamic ExecuteObject<T>(string connection_str, string query, object parameters = null, bool first = false) where T : class, new()
+        public dynamic ExecuteObject<T>(string connection_str, string query, object parameters = null, bool asList = false) where T : class, new()
         {
             using (var conn = new SqlConnection(connection_str))
             {
                 conn.Open();
 
-                if (first)
+                if (asList)
                 {
                     return conn.Query<T>(query, parameters, commandTimeout: null, buffered: true).ToList();
                 }

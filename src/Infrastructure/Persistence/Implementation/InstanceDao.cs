@@ -62,7 +62,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                                         @"SELECT CodInst AS IdInstance, Descrip AS NameInstance, InsPadre AS ParentInstance " +
                                                         " FROM SAINSTA " +
                                                         " WHERE CodInst = @ID ",
-                                                        new { ID = code }, first: false);
+                                                        new { ID = code }, asList: false);
             return (Instances)dynamic;
         }
 

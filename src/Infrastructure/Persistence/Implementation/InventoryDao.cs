@@ -46,7 +46,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
             dynamic dynamic = _dbOps.ExecuteObject<QuantitiesItems>(_connStr,
                                                         @"SELECT * FROM Inventory where 
                                                         ItemCode = @Code AND WarehouseCode = @WCode ",
-                                                        new { Code = ItemCode, WCode = WarehouseCode }, first: false);
+                                                        new { Code = ItemCode, WCode = WarehouseCode }, asList: false);
 
             return (QuantitiesItems)dynamic;
         }

@@ -90,7 +90,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                             Tipo
                         FROM SAPROD where 
                                     Codprod = @Id",
-                                                        new { Id = id }, first: false);
+                                                        new { Id = id }, asList: false);
 
             return (Items)dynamic;
         }

@@ -50,7 +50,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                                         @"SELECT * FROM Providers 
                                     WHERE 
                                     ProviderCode = @Code",
-                                                        new { Code = providerCode }, first: false);
+                                                        new { Code = providerCode }, asList: false);
 
             return (Providers)dynamic;
         }
