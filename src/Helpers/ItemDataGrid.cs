@@ -1,9 +1,0 @@
-namespace Ralvenor.Helpers
-{
-    public class ItemDataGrid
-    {
-        public string Code { get; set; }
-
-        public string Description { get; set; }
-    }
-}
