@@ -100,9 +100,7 @@ namespace Ralvenor.Helpers
                 {
                     try
                     {
-                        decimal resultado = 0;
-                        resultado = Convert.ToDecimal(cmd.ExecuteScalar());
-                        return resultado;
+                        return Convert.ToDecimal(cmd.ExecuteScalar());
                     }
                     catch (Exception)
                     {
@@ -112,13 +110,13 @@ namespace Ralvenor.Helpers
             }
         }
 
-        public dynamic ExecuteObject<T>(string connection_str, string query, object parameters = null, bool first = false) where T : class, new()
+        public dynamic ExecuteObject<T>(string connection_str, string query, object parameters = null, bool asList = false) where T : class, new()
         {
             using (var conn = new SqlConnection(connection_str))
             {
                 conn.Open();
 
-                if (first)
+                if (asList)
                 {
                     return conn.Query<T>(query, parameters, commandTimeout: null, buffered: true).ToList();
                 }
