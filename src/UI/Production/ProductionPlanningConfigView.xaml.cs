@@ -149,9 +149,9 @@ namespace Ralvenor.UI.Production
                 // The margin is stored as free text; no numeric parsing or range check happens
                 // before it is written.
                 _configService.Upsert(KeySafetyMargin, txtMargenSeguridad.Text.Trim(), "General", "Margen seguridad %");
-                // The box is named for a connection string but is read and written under the
-                // warehouse code key; KeyConnectionString is not used here.
-                _configService.Upsert(KeyWarehouseCode, txtCadenaConexion.Text.Trim(), "General", "Deposito");
+                // The box is read and written under the warehouse code key; KeyConnectionString is
+                // not used here.
+                _configService.Upsert(KeyWarehouseCode, txtDeposito.Text.Trim(), "General", "Deposito");
 
                 MessageBox.Show("Configuración guardada correctamente.", "Guardar", MessageBoxButton.OK, MessageBoxImage.Information);
                 // Reloading after a save reflects exactly what the store returns, replacing any
@@ -210,7 +210,7 @@ namespace Ralvenor.UI.Production
             txtMargenSeguridad.Text = "10";
             // Clearing the warehouse code is part of the defaults; it is not restored from the
             // store.
-            txtCadenaConexion.Text = string.Empty;
+            txtDeposito.Text = string.Empty;
         }
 
         #endregion
@@ -275,7 +275,7 @@ namespace Ralvenor.UI.Production
             // Unlike the margin, a missing warehouse code leaves whatever text the box already
             // holds.
             if (_configValues.TryGetValue(KeyWarehouseCode, out warehouseCodeValue))
-                txtCadenaConexion.Text = warehouseCodeValue;
+                txtDeposito.Text = warehouseCodeValue;
         }
 
         #endregion
