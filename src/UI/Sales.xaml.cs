@@ -282,8 +282,7 @@ namespace Ralvenor.UI
 
             // This passes the totals from the last recalculation, so they reflect the grid as of
             // the latest change event.
-            Document doc = new Document(DocumentNumber, _Type, txtCustomerName.Text, null, txtCustomer.Text, txtSeller.Text, txtWarehouse.Text, Total, Taxable, Tax, Exempt, 0, 0, 0, Factor, items, user);
-            return doc;
+            return new Document(DocumentNumber, _Type, txtCustomerName.Text, null, txtCustomer.Text, txtSeller.Text, txtWarehouse.Text, Total, Taxable, Tax, Exempt, 0, 0, 0, Factor, items, user);
         }
         private void ItemKeyDown(object sender, KeyEventArgs e)
         {
