@@ -8,7 +8,7 @@ namespace Ralvenor
     /// </summary>
     public partial class ConnectionDialog : Window
     {
-        public ConnecctionSQL Connection { get; private set; }
+        public ConnectionSql Connection { get; private set; }
 
         public ConnectionDialog()
         {
@@ -23,7 +23,7 @@ namespace Ralvenor
                 return;
             }
 
-            Connection = new ConnecctionSQL
+            Connection = new ConnectionSql
             {
                 Server = TxtServer.Text.Trim(),
                 Database = TxtDatabase.Text.Trim(),

@@ -21,7 +21,7 @@ namespace Ralvenor.Helpers
         }
 
 
-        public bool SaveConnectionSql(ConnecctionSQL conn)
+        public bool SaveConnectionSql(ConnectionSql conn)
         {
             try
             {

@@ -290,7 +290,7 @@ namespace Ralvenor.Tests
             readonly string _cs;
             public Connection(string cs) => _cs = cs;
             public string GetSQLConnectionString() => _cs;
-            public bool SaveConnectionSql(ConnecctionSQL conn) => throw new NotSupportedException();
+            public bool SaveConnectionSql(ConnectionSql conn) => throw new NotSupportedException();
             public string GetRTMConnectionString() => throw new NotSupportedException();
             public SqlConnection GetSQLConnection() => throw new NotSupportedException();
             public DataTable ExecuteQuery(string sqlQuery) => throw new NotSupportedException();

@@ -6,7 +6,7 @@ namespace Ralvenor.Infrastructure.Interfaces
 {
     public interface IDatabaseConnection
     {
-        bool SaveConnectionSql(ConnecctionSQL conn);
+        bool SaveConnectionSql(ConnectionSql conn);
         string GetSQLConnectionString();
         string GetRTMConnectionString();
         SqlConnection GetSQLConnection();

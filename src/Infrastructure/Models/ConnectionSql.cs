@@ -3,7 +3,7 @@ namespace Ralvenor.Infrastructure.Models
     /// <summary>
     /// Datos de conexión que se guardan en conex.txt.
     /// </summary>
-    public class ConnecctionSQL
+    public class ConnectionSql
     {
         public string Server { get; set; }
         public string Database { get; set; }
