@@ -27,8 +27,7 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
         /// </summary>
         public string GetCurrentUser()
         {
-            string user = _fileReader.ReadTextFromFile("conf.txt");
-            return user;
+            return _fileReader.ReadTextFromFile("conf.txt");
         }
 
 
@@ -38,11 +37,9 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
         /// </summary>
         public List<Models.Menu> GetUserMenus(string userCode)
         {
-            var menus = _dbOps.ExecuteList<Models.Menu>(
+            return _dbOps.ExecuteList<Models.Menu>(
                 _dbCnn.GetSQLConnectionString(),
                 "SELECT * FROM Delta.[UserMenuAccess] where UserCode = @user and Type = 'Menu'", new { user = userCode });
-
-            return menus;
         }
 
 

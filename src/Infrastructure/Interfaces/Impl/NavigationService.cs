@@ -103,9 +103,7 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
 
         private string GetCurrentUser()
         {
-            var user = _FileReader.ReadTextFromFile("conf.txt");
-
-            return user;
+            return _FileReader.ReadTextFromFile("conf.txt");
         }
     }
 }

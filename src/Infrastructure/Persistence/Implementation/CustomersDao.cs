@@ -29,7 +29,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         {
             // The legacy SACLIE columns are mapped onto Customers. The address parts are not read
             // from that table, so they always come back as empty strings.
-            var Customers = _dbOps.ExecuteList<Customers>(_connStr,
+            return _dbOps.ExecuteList<Customers>(_connStr,
                @"select 
 	                    CodClie AS CustomerCode,
 	                    Descrip AS Name,
@@ -43,14 +43,12 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 	                    '' AS House
                     from SACLIE ",
                new { });
-
-            return Customers;
         }
 
         public Customers FindById(string id)
         {
             // Returns whatever the helper yields when no SACLIE row has this CodClie.
-            var Customers = _dbOps.ExecuteObject<Customers>(_connStr,
+            return _dbOps.ExecuteObject<Customers>(_connStr,
                @"select 
 	                    CodClie AS CustomerCode,
 	                    Descrip AS Name,
@@ -65,8 +63,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                     from SACLIE where 
                                     CodClie = @Id",
                 new { Id = id });
-
-            return Customers;
         }
 
         /// <summary>
@@ -75,7 +71,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<Customers> FindByName(string name)
         {
-            var result = _dbOps.ExecuteList<Customers>(_connStr,
+            return _dbOps.ExecuteList<Customers>(_connStr,
                 @"select 
 	                    CodClie AS CustomerCode,
 	                    Descrip AS Name,
@@ -93,8 +89,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                     (Direc1 like '%' + @Name + '%') OR
                     (Telef like '%' + @Name + '%')) ",
                 new { Name = name });
-
-            return result;
         }
 
         /// <summary>

@@ -63,8 +63,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 	                        CodUsua AS UserCode
                         FROM SAOPEI P
                         WHERE TipoOpI = 'S' ";
-            var list = _dbOps.ExecuteList<Document>(_connStr, sql, new { });
-            return list;
+            return _dbOps.ExecuteList<Document>(_connStr, sql, new { });
         }
 
         /// <summary>
@@ -92,8 +91,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                         FROM Documents s
                                         LEFT JOIN Sellers L ON L.SellerCode = S.SellerCode
                                         WHERE CustomerCode = @Code AND Balance > 0";
-            var list = _dbOps.ExecuteList<Document>(_connStr, sql, new { Code = CustomerCode });
-            return list;
+            return _dbOps.ExecuteList<Document>(_connStr, sql, new { Code = CustomerCode });
         }
 
         /// <summary>

@@ -34,11 +34,10 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<Instances> GetAllInstances()
         {
-            var _result = _dbOps.ExecuteList<Instances>(_connStr,
+            return _dbOps.ExecuteList<Instances>(_connStr,
                                                         @"SELECT CodInst AS IdInstance, Descrip AS NameInstance, InsPadre AS ParentInstance " +
                                                         " FROM SAINSTA ",
                                                         new { });
-            return _result;
         }
 
         /// <summary>
@@ -47,10 +46,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<string> GetAllRef()
         {
-            var _result = _dbOps.ExecuteList<string>(_connStr,
+            return _dbOps.ExecuteList<string>(_connStr,
                                                         @"SELECT  DISTINCT REFERE FROM SAPROD WHERE LEN(REFERE)>0",
                                                         new { });
-            return _result;
         }
 
         /// <summary>
@@ -58,21 +56,19 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public Instances GetInstanceByCode(string code)
         {
-            dynamic dynamic = _dbOps.ExecuteObject<Instances>(_connStr,
+            return (Instances)_dbOps.ExecuteObject<Instances>(_connStr,
                                                         @"SELECT CodInst AS IdInstance, Descrip AS NameInstance, InsPadre AS ParentInstance " +
                                                         " FROM SAINSTA " +
                                                         " WHERE CodInst = @ID ",
                                                         new { ID = code }, first: false);
-            return (Instances)dynamic;
         }
 
         public List<Instances> GetInstancesByName(string name)
         {
-            var _result = _dbOps.ExecuteList<Instances>(_connStr,
+            return _dbOps.ExecuteList<Instances>(_connStr,
                                                       @"SELECT CodInst AS IdInstance, Descrip AS NameInstance, InsPadre AS ParentInstance " +
                                                       " FROM SAINSTA WHERE Descrip = @Name ",
                                                       new { Name = name });
-            return _result;
         }
 
         /// <summary>
@@ -80,10 +76,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<string> GetRefByName(string name)
         {
-            var _result = _dbOps.ExecuteList<string>(_connStr,
+            return _dbOps.ExecuteList<string>(_connStr,
                                                       @" SELECT DISTINCT REFERE FROM SAPROD WHERE refere like '%' + @Name + '%' ",
                                                       new { Name = name });
-            return _result;
         }
 
         public void UpdateInstance(Instances instance)

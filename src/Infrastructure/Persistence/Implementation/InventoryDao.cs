@@ -34,21 +34,18 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<QuantitiesItems> FindAll()
         {
-            var _result = _dbOps.ExecuteList<QuantitiesItems>(_connStr,
+            return _dbOps.ExecuteList<QuantitiesItems>(_connStr,
                                                         @" SELECT CODPROD AS ItemCode,D.Descrip AS WarehouseName , x.CodUbic AS WareHouseCode, Existen AS Quantity FROM SAEXIS x
                         INNER JOIN SADEPO d ON D.CodUbic = X.CodUbic ",
                                                         new { });
-            return _result;
         }
 
         public QuantitiesItems FindById(string ItemCode, string WarehouseCode)
         {
-            dynamic dynamic = _dbOps.ExecuteObject<QuantitiesItems>(_connStr,
+            return (QuantitiesItems)_dbOps.ExecuteObject<QuantitiesItems>(_connStr,
                                                         @"SELECT * FROM Inventory where 
                                                         ItemCode = @Code AND WarehouseCode = @WCode ",
                                                         new { Code = ItemCode, WCode = WarehouseCode }, first: false);
-
-            return (QuantitiesItems)dynamic;
         }
 
         /// <summary>
@@ -56,12 +53,11 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<QuantitiesItems> FindByItemCode(string code)
         {
-            var _result = _dbOps.ExecuteList<QuantitiesItems>(_connStr,
+            return _dbOps.ExecuteList<QuantitiesItems>(_connStr,
                                                         @"SELECT CODPROD AS ItemCode,D.Descrip AS WarehouseName , x.CodUbic AS WareHouseCode, Existen AS Quantity, x.CantCom AS ReservedQuantity FROM SAEXIS x
                     INNER JOIN SADEPO d ON D.CodUbic = X.CodUbic where 
                                             X.Codprod = @Code ",
                                                         new { Code = code });
-            return _result;
         }
 
         /// <summary>
@@ -69,13 +65,12 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<QuantitiesItems> FindByName(string name)
         {
-            var _result = _dbOps.ExecuteList<QuantitiesItems>(_connStr,
+            return _dbOps.ExecuteList<QuantitiesItems>(_connStr,
                                                         @"SELECT CODPROD AS ItemCode,D.Descrip AS WarehouseName , x.CodUbic AS WareHouseCode, Existen AS Quantity FROM SAEXIS x
                     INNER JOIN SADEPO d ON D.CodUbic = X.CodUbic where 
                                                         D.Descrip like  '%' + @Name + '%' OR 
                                                         X.CodUbic like  '%' + @Name + '%'  ",
                                                         new { Name = name });
-            return _result;
         }
 
         public void Insert(QuantitiesItems items)

@@ -29,11 +29,10 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public List<ItemBOM> GetItemBOM(string parentItemCode)
         {
-            List<ItemBOM> result;
             // Only active lines are returned, in Sequence order with ties broken by component
             // code. The LEFT JOIN keeps lines whose component has no saprod row, leaving their
             // description and reference null.
-            result = _dbOps.ExecuteList<ItemBOM>(_connStr, @"    SELECT 
+            return _dbOps.ExecuteList<ItemBOM>(_connStr, @"    SELECT 
                                     bom.ItemBOMId,
                                     bom.ParentItemCode,
                                     bom.ComponentItemCode,
@@ -52,7 +51,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                 AND bom.IsActive = 1
                                 ORDER BY bom.Sequence, bom.ComponentItemCode;
                             ", new { parentItem = parentItemCode });
-            return result;
         }
 
         public int InsertItemBOM(ItemBOM bom)
@@ -62,7 +60,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
             // Sequence and ItemBOMId are left out of the insert and get whatever values the table
             // supplies.
-            int result = _dbOps.ExecuteScalar<int>(_connStr, @" 
+            return _dbOps.ExecuteScalar<int>(_connStr, @" 
                         INSERT INTO [Delta].ProductBillOfMaterials 
                         (ParentItemCode, ComponentItemCode, Quantity, 
                          Unit, Scrap, Notes, IsActive)
@@ -78,7 +76,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                             notes = bom.Notes,
                             isActive
                         });
-            return result;
         }
 
         public void UpdateItemBOM(ItemBOM bom)

@@ -53,11 +53,10 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public List<ItemRoute> GetItemRoutes(string itemCode)
         {
-            List<ItemRoute> result;
             // Active mappings only. The default route comes first, then the others by ascending
             // priority. For example, a default at priority 5 is listed before a non-default at
             // priority 1.
-            result = _dbOps.ExecuteList<ItemRoute>(_connStr, @"
+            return _dbOps.ExecuteList<ItemRoute>(_connStr, @"
                              SELECT 
                                 ir.ItemRouteId,
                                 ir.ItemCode,
@@ -75,8 +74,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                             AND ir.IsActive = 1
                             ORDER BY ir.IsDefault DESC, ir.Priority;
 ", new { code = itemCode });
-           
-            return result;
         }
         /// <summary>
         /// The header and the steps come from two separate calls, so they are not read as one

@@ -35,7 +35,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<Items> FindAll()
         {
-            var _result = _dbOps.ExecuteList<Items>(_connStr,
+            return _dbOps.ExecuteList<Items>(_connStr,
                                                         @"
                         SELECT 
 	                        CodProd AS Code, 
@@ -59,7 +59,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                             Tipo
                         FROM SAPROD",
                                                         new { });
-            return _result;
         }
 
         /// <summary>
@@ -67,7 +66,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public Items FindById(string id)
         {
-            dynamic dynamic = _dbOps.ExecuteObject<Items>(_connStr,
+            return (Items)_dbOps.ExecuteObject<Items>(_connStr,
                                                         @" SELECT 
 	                        CodProd AS Code, 
 	                        CodInst AS InstanceCode,
@@ -91,8 +90,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                         FROM SAPROD where 
                                     Codprod = @Id",
                                                         new { Id = id }, first: false);
-
-            return (Items)dynamic;
         }
 
         /// <summary>
@@ -101,7 +98,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<Items> FindByName(string name)
         {
-            var _result = _dbOps.ExecuteList<Items>(_connStr,
+            return _dbOps.ExecuteList<Items>(_connStr,
                                                         @" SELECT 
 	                        CodProd AS Code, 
 	                        CodInst AS InstanceCode,
@@ -129,7 +126,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                 (Refere like '%' + @Name + '%') OR
                                 (CodProd like '%' + @Name + '%')) ",
                                                         new { Name = name });
-            return _result;
         }
 
         public bool Insert(Items items)
@@ -183,7 +179,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<Items> FindByNameMaterials(string name)
         {
-            var _result = _dbOps.ExecuteList<Items>(_connStr,
+            return _dbOps.ExecuteList<Items>(_connStr,
                                                         @" SELECT 
 	                        CodProd AS Code, 
 	                        CodInst AS InstanceCode,
@@ -212,14 +208,13 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                 (CodProd like '%' + @Name + '%')) AND
                                 Tipo = 'Material'",
                                                         new { Name = name });
-            return _result;
         }
         /// <summary>
         /// Same search as FindByName, limited to Tipo 'Terminado'.
         /// </summary>
         public List<Items> FindByNameFinishedProduct(string name)
         {
-            var _result = _dbOps.ExecuteList<Items>(_connStr,
+            return _dbOps.ExecuteList<Items>(_connStr,
                                                         @" SELECT 
 	                        CodProd AS Code, 
 	                        CodInst AS InstanceCode,
@@ -248,7 +243,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                 (CodProd like '%' + @Name + '%')) AND
                                 Tipo = 'Terminado'",
                                                         new { Name = name });
-            return _result;
         }
     }
 }

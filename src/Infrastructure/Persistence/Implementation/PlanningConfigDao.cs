@@ -17,12 +17,10 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public List<PlanningConfig> GetAll()
         {
-            List<PlanningConfig> result;
             // Ordering by category and then key keeps settings of the same category together for
             // display.
-            result = _dbOps.ExecuteList<PlanningConfig>(_connStr, @"SELECT Id, ConfigKey, ConfigValue, Category, Description 
+            return _dbOps.ExecuteList<PlanningConfig>(_connStr, @"SELECT Id, ConfigKey, ConfigValue, Category, Description 
                          FROM Delta.PlanningConfig ORDER BY Category, ConfigKey", null);
-            return result;
         }
         public void Upsert(string configKey, string configValue, string category, string description)
         {

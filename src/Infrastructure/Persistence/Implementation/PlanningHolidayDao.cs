@@ -18,10 +18,8 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public List<PlanningHoliday> GetAll()
         {
-            List<PlanningHoliday> result;
-            result = _dbOps.ExecuteList<PlanningHoliday>(_connStr, @"SELECT Id, HolidayDate, DayOfWeek, Description 
+            return _dbOps.ExecuteList<PlanningHoliday>(_connStr, @"SELECT Id, HolidayDate, DayOfWeek, Description 
                          FROM Delta.PlanningHoliday ORDER BY HolidayDate", null);
-            return result;
         }
 
         public void Add(PlanningHoliday holiday)

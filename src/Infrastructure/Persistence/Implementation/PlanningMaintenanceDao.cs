@@ -20,10 +20,8 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         }
         public List<PlanningMaintenance> GetAll()
         {
-            List<PlanningMaintenance> result;
-            result = _dbOps.ExecuteList<PlanningMaintenance>(_connStr, @"SELECT Id, ResourceName, StartDate, EndDate, Description 
+            return _dbOps.ExecuteList<PlanningMaintenance>(_connStr, @"SELECT Id, ResourceName, StartDate, EndDate, Description 
                          FROM Delta.PlanningMaintenance ORDER BY StartDate", null);
-            return result;
 
         }
 

@@ -21,11 +21,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         }
         public List<Providers> GetProviders()
         {
-            var _result = _dbOps.ExecuteList<Providers>(_connStr,
+            return _dbOps.ExecuteList<Providers>(_connStr,
                                                         @"SELECT * FROM Providers",
                                                         new { });
-
-            return _result;
         }
 
         /// <summary>
@@ -34,25 +32,22 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<Providers> GetProvidersByName(string name)
         {
-            var _result = _dbOps.ExecuteList<Providers>(_connStr,
+            return _dbOps.ExecuteList<Providers>(_connStr,
                                                         @"SELECT * FROM Providers 
                         WHERE 
                         ProviderCode LIKE '%' + @Name + '%'  OR
                         Rif LIKE '%' + @Name + '%'  OR
                         Name LIKE '%' + @Name + '%'",
                                                         new { Name = name });
-            return _result;
         }
 
         public Providers GetProviderByCode(string providerCode)
         {
-            dynamic dynamic = _dbOps.ExecuteObject<Providers>(_connStr,
+            return (Providers)_dbOps.ExecuteObject<Providers>(_connStr,
                                                         @"SELECT * FROM Providers 
                                     WHERE 
                                     ProviderCode = @Code",
                                                         new { Code = providerCode }, first: false);
-
-            return (Providers)dynamic;
         }
         public bool CreateProvider(Providers provider)
         {

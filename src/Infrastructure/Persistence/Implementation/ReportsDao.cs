@@ -53,10 +53,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public List<ReportMenu> GetReportMenusByUserCode(string userCode)
         {
-            var _result = _dbOps.ExecuteList<ReportMenu>(_connStr,
+            return _dbOps.ExecuteList<ReportMenu>(_connStr,
                         "SELECT * FROM Delta.UserReportAccess WHERE UserCode = @code ",
                         new { code = userCode });
-            return _result;
         }
 
         /// <summary>

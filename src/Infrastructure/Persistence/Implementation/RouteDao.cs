@@ -42,7 +42,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
             var isActive = r.IsActive == true ? 1 : 0;
 
             // CreatedDate is set by the server with GETDATE, not taken from the object.
-            int result = _dbOps.ExecuteScalar<int>(_connStr, @"INSERT INTO Delta.Routes ([RouteCode], [ItemCode],
+            return _dbOps.ExecuteScalar<int>(_connStr, @"INSERT INTO Delta.Routes ([RouteCode], [ItemCode],
                 [ItemDescription], [Description], [IsActive], [TotalSteps], 
                 [TotalTimeMinutes], [CreatedDate], [CreatedBy], 
                  [Notes]) 
@@ -60,7 +60,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                     r.CreatedBy,
                     r.Notes
                 });
-            return result;
         }
 
         public List<Route> SearchRoutes(string searchTerm)

@@ -29,13 +29,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public List<RouteStep> GetRouteSteps(int routeId)
         {
-            List<RouteStep> result = new List<RouteStep>();
-
             // Includes inactive steps and gives no ordering, unlike the detail query, which sorts
             // by Sequence.
-            result = _dbOps.ExecuteList<RouteStep>(_connStr, "SELECT * FROM Delta.RouteSteps WHERE RouteId = @id", new { id = routeId });
-
-            return result;
+            return _dbOps.ExecuteList<RouteStep>(_connStr, "SELECT * FROM Delta.RouteSteps WHERE RouteId = @id", new { id = routeId });
         }
 
         public int InsertRouteStep(RouteStep routeStep)
@@ -83,10 +79,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public List<RouteStep> GetAllRouteSteps()
         {
-            List<RouteStep> result = new List<RouteStep>();
-            result = _dbOps.ExecuteList<RouteStep>(_connStr,"SELECT * FROM Delta.RouteSteps", null);
-
-            return result;
+            return _dbOps.ExecuteList<RouteStep>(_connStr,"SELECT * FROM Delta.RouteSteps", null);
         }
 
         public List<Step> GetSteps(int routeId)
@@ -98,10 +91,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 
         public List<Step> GetAllSteps()
         {
-            List<Step> result = new List<Step>();
-            result = _dbOps.ExecuteList<Step>(_connStr, "SELECT * FROM Delta.Steps", null);
-
-            return result;
+            return _dbOps.ExecuteList<Step>(_connStr, "SELECT * FROM Delta.Steps", null);
         }
         public int InsertStep(Step step)
         {
