@@ -16,11 +16,11 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
     {
         private readonly Window _mainWindow;
         private readonly ContentControl _contentControl;
-        private readonly IFileReader _FileReader;
+        private readonly IFileReader _fileReader;
 
         public NavigationService(Window mainWindow, ContentControl contentControl)
         {
-            _FileReader = new FileReader();
+            _fileReader = new FileReader();
             _mainWindow = mainWindow;
             _contentControl = contentControl;
         }
@@ -74,11 +74,11 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
         /// </summary>
         public void ShowDialog<T>() where T : Window
         {
-            T TWindow = (T)Activator.CreateInstance(typeof(T));
+            T window = (T)Activator.CreateInstance(typeof(T));
             // Owner is set before ShowDialog so the dialog stays above the main window. The call
             // blocks until the dialog closes.
-            TWindow.Owner = _mainWindow;
-            TWindow.ShowDialog();
+            window.Owner = _mainWindow;
+            window.ShowDialog();
         }
 
         /// <summary>
@@ -87,9 +87,9 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
         /// </summary>
         public void ShowDialog<T>(params object[] parameters) where T : Window
         {
-            T TWindow = (T)Activator.CreateInstance(typeof(T), parameters);
-            TWindow.Owner = _mainWindow;
-            TWindow.ShowDialog();
+            T window = (T)Activator.CreateInstance(typeof(T), parameters);
+            window.Owner = _mainWindow;
+            window.ShowDialog();
         }
 
         public void CloseWindow() => _mainWindow.Close();
@@ -103,7 +103,7 @@ namespace Ralvenor.Infrastructure.Interfaces.Impl
 
         private string GetCurrentUser()
         {
-            return _FileReader.ReadTextFromFile("conf.txt");
+            return _fileReader.ReadTextFromFile("conf.txt");
         }
     }
 }

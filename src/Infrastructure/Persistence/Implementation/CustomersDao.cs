@@ -20,9 +20,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public void Delete(string id)
         {
-            var otrasCol = "DELETE FROM Customers " +
+            var query = "DELETE FROM Customers " +
                 "WHERE CustomerCode = @Id";
-            _dbOps.ExecuteNonQuery(_connStr, otrasCol, new { Id = id });
+            _dbOps.ExecuteNonQuery(_connStr, query, new { Id = id });
         }
 
         public List<Customers> FindAll()
@@ -97,9 +97,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public void Insert(Customers customers)
         {
-            var otrasCol = "INSERT INTO Customers " +
+            var query = "INSERT INTO Customers " +
                 "            (CustomerCode, Name,Address, Phone, State, City, Municipality, Urbanization, Street, House)  VALUES (@CustomerCode, @Name, @Address, @Phone, @State, @City, @Municipality, @Urbanization, @Street, @House)";
-            _dbOps.ExecuteNonQuery(_connStr, otrasCol, new
+            _dbOps.ExecuteNonQuery(_connStr, query, new
             {
                 CustomerCode = customers.CustomerCode ?? "",
                 Name = customers.Name ?? "",
@@ -117,13 +117,13 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         public void Update(Customers customers)
         {
             // The row is located by CustomerCode, so the code itself is never changed here.
-            var otrasCol = "UPDATE Customers SET  Name = @Name, Address = @Address, Phone = @Phone\r\n" +
+            var query = "UPDATE Customers SET  Name = @Name, Address = @Address, Phone = @Phone\r\n" +
                ", State = @State, City = @City, Municipality = @Municipality\r\n" +
                ", Urbanization = @Urbanization, Street = @Street, House = @House" +
                 "            WHERE CustomerCode = @CustomerCode";
             // Null fields become "", and a null CustomerCode only matches a row whose code is
             // empty.
-            _dbOps.ExecuteNonQuery(_connStr, otrasCol, new
+            _dbOps.ExecuteNonQuery(_connStr, query, new
             {
                 CustomerCode = customers.CustomerCode ?? "",
                 Name = customers.Name ?? "",

@@ -339,7 +339,7 @@ SELECT
 
                             // Line numbers restart at 1 for each document and follow the order of
                             // d.items. The item's own Id is ignored on insert.
-                            var NroLInea = 1;
+                            var nroLinea = 1;
 
                             foreach (var item in d.items)
                             {
@@ -360,9 +360,9 @@ SELECT
                                 cmd.Parameters["@Price"].Value = item.Price;
                                 cmd.Parameters["@Quantity"].Value = item.Quantity;
                                 cmd.Parameters["@IsService"].Value = item.IsService;
-                                cmd.Parameters["@NroLinea"].Value = NroLInea;
+                                cmd.Parameters["@NroLinea"].Value = nroLinea;
 
-                                NroLInea++;
+                                nroLinea++;
 
                                 cmd.ExecuteNonQuery();
                             }
