@@ -27,7 +27,7 @@ namespace Ralvenor.Infrastructure.Services
             _smallBoldFont = new Font(bb, 8, 0, DarkText);
             _tinyFont = new Font(bf, 6.5f, 0, White);
             _recipeLabelFont = new Font(bf, 8.5f, 0, MutedText);
-            _recipeTypeFont = new Font(bb, 9, 0, new BaseColor(100, 116, 139));
+            _recipeTypeFont = new Font(bb, 9, 0, MutedText);
             _recipeFormulaFont = new Font(bf, 10, 0, FormulaBlue);
             _recipeResultFont = new Font(bb, 10, 0, DarkText);
             // ■, ✓ and ✗ are not in CP1252: they are drawn with the standard ZapfDingbats font.
@@ -620,7 +620,7 @@ namespace Ralvenor.Infrastructure.Services
 
                 var totTable = new PdfPTable(1) { WidthPercentage = 100 };
                 var totCell = new PdfPCell();
-                totCell.BackgroundColor = new BaseColor(239, 246, 255);
+                totCell.BackgroundColor = LightBlue;
                 totCell.Padding = 10; totCell.BorderWidth = 0; totCell.BorderWidthTop = 2; totCell.BorderColorTop = PrimaryBlue;
 
                 var totHours = orderTotalMin / 60;
@@ -745,7 +745,7 @@ namespace Ralvenor.Infrastructure.Services
                 // ── TOTAL DE LA ORDEN ──
                 var totTable = new PdfPTable(1) { WidthPercentage = 100 };
                 var totCell = new PdfPCell();
-                totCell.BackgroundColor = new BaseColor(239, 246, 255);
+                totCell.BackgroundColor = LightBlue;
                 totCell.Padding = 10; totCell.BorderWidth = 0; totCell.BorderWidthTop = 2; totCell.BorderColorTop = PrimaryBlue;
                 var totHours = orderTotalMin / 60;
                 var totStr = totHours >= 24 ? $"{Math.Floor(totHours / 24):N0} días {(totHours % 24):N1} horas" : $"{totHours:N1} horas";
