@@ -20,16 +20,16 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public void Delete(string id)
         {
-            var otrasCol = "DELETE FROM Customers " +
+            var query = "DELETE FROM Customers " +
                 "WHERE CustomerCode = @Id";
-            _dbOps.ExecuteNonQuery(_connStr, otrasCol, new { Id = id });
+            _dbOps.ExecuteNonQuery(_connStr, query, new { Id = id });
         }
 
         public List<Customers> FindAll()
         {
             // The legacy SACLIE columns are mapped onto Customers. The address parts are not read
             // from that table, so they always come back as empty strings.
-            var Customers = _dbOps.ExecuteList<Customers>(_connStr,
+            return _dbOps.ExecuteList<Customers>(_connStr,
                @"select 
 	                    CodClie AS CustomerCode,
 	                    Descrip AS Name,
@@ -43,14 +43,12 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 	                    '' AS House
                     from SACLIE ",
                new { });
-
-            return Customers;
         }
 
         public Customers FindById(string id)
         {
             // Returns whatever the helper yields when no SACLIE row has this CodClie.
-            var Customers = _dbOps.ExecuteObject<Customers>(_connStr,
+            return _dbOps.ExecuteObject<Customers>(_connStr,
                @"select 
 	                    CodClie AS CustomerCode,
 	                    Descrip AS Name,
@@ -65,8 +63,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                     from SACLIE where 
                                     CodClie = @Id",
                 new { Id = id });
-
-            return Customers;
         }
 
         /// <summary>
@@ -75,7 +71,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public List<Customers> FindByName(string name)
         {
-            var result = _dbOps.ExecuteList<Customers>(_connStr,
+            return _dbOps.ExecuteList<Customers>(_connStr,
                 @"select 
 	                    CodClie AS CustomerCode,
 	                    Descrip AS Name,
@@ -93,8 +89,6 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                     (Direc1 like '%' + @Name + '%') OR
                     (Telef like '%' + @Name + '%')) ",
                 new { Name = name });
-
-            return result;
         }
 
         /// <summary>
@@ -103,9 +97,9 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         /// </summary>
         public void Insert(Customers customers)
         {
-            var otrasCol = "INSERT INTO Customers " +
+            var query = "INSERT INTO Customers " +
                 "            (CustomerCode, Name,Address, Phone, State, City, Municipality, Urbanization, Street, House)  VALUES (@CustomerCode, @Name, @Address, @Phone, @State, @City, @Municipality, @Urbanization, @Street, @House)";
-            _dbOps.ExecuteNonQuery(_connStr, otrasCol, new
+            _dbOps.ExecuteNonQuery(_connStr, query, new
             {
                 CustomerCode = customers.CustomerCode ?? "",
                 Name = customers.Name ?? "",
@@ -123,13 +117,13 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
         public void Update(Customers customers)
         {
             // The row is located by CustomerCode, so the code itself is never changed here.
-            var otrasCol = "UPDATE Customers SET  Name = @Name, Address = @Address, Phone = @Phone\r\n" +
+            var query = "UPDATE Customers SET  Name = @Name, Address = @Address, Phone = @Phone\r\n" +
                ", State = @State, City = @City, Municipality = @Municipality\r\n" +
                ", Urbanization = @Urbanization, Street = @Street, House = @House" +
                 "            WHERE CustomerCode = @CustomerCode";
             // Null fields become "", and a null CustomerCode only matches a row whose code is
             // empty.
-            _dbOps.ExecuteNonQuery(_connStr, otrasCol, new
+            _dbOps.ExecuteNonQuery(_connStr, query, new
             {
                 CustomerCode = customers.CustomerCode ?? "",
                 Name = customers.Name ?? "",

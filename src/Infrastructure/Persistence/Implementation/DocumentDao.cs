@@ -63,8 +63,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
 	                        CodUsua AS UserCode
                         FROM SAOPEI P
                         WHERE TipoOpI = 'S' ";
-            var list = _dbOps.ExecuteList<Document>(_connStr, sql, new { });
-            return list;
+            return _dbOps.ExecuteList<Document>(_connStr, sql, new { });
         }
 
         /// <summary>
@@ -92,8 +91,7 @@ namespace Ralvenor.Infrastructure.Persistence.Implementation
                                         FROM Documents s
                                         LEFT JOIN Sellers L ON L.SellerCode = S.SellerCode
                                         WHERE CustomerCode = @Code AND Balance > 0";
-            var list = _dbOps.ExecuteList<Document>(_connStr, sql, new { Code = CustomerCode });
-            return list;
+            return _dbOps.ExecuteList<Document>(_connStr, sql, new { Code = CustomerCode });
         }
 
         /// <summary>
@@ -341,7 +339,7 @@ SELECT
 
                             // Line numbers restart at 1 for each document and follow the order of
                             // d.items. The item's own Id is ignored on insert.
-                            var NroLInea = 1;
+                            var nroLinea = 1;
 
                             foreach (var item in d.items)
                             {
@@ -362,9 +360,9 @@ SELECT
                                 cmd.Parameters["@Price"].Value = item.Price;
                                 cmd.Parameters["@Quantity"].Value = item.Quantity;
                                 cmd.Parameters["@IsService"].Value = item.IsService;
-                                cmd.Parameters["@NroLinea"].Value = NroLInea;
+                                cmd.Parameters["@NroLinea"].Value = nroLinea;
 
-                                NroLInea++;
+                                nroLinea++;
 
                                 cmd.ExecuteNonQuery();
                             }
