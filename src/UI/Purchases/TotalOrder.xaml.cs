@@ -187,11 +187,11 @@ namespace Ralvenor.UI.Purchases
                 item.ShowDialog();
             }
         }
-        private void CustomerKeyDown(object sender, KeyEventArgs ej)
+        private void CustomerKeyDown(object sender, KeyEventArgs e)
         {
-            if (ej.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
-                Click_SearchCustomer(sender, ej);
+                Click_SearchCustomer(sender, e);
             }
         }
 
@@ -218,11 +218,11 @@ namespace Ralvenor.UI.Purchases
             }
         }
 
-        private void WarehouseKeyDown(object sender, KeyEventArgs ev)
+        private void WarehouseKeyDown(object sender, KeyEventArgs e)
         {
-            if (ev.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
-                Click_SearchWarehouse(sender, ev);
+                Click_SearchWarehouse(sender, e);
             }
 
             
