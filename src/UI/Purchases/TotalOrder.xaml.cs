@@ -375,14 +375,13 @@ namespace Ralvenor.UI.Purchases
             // Type "S" uses the production-order format, printer and screen flag. Every other type
             // uses the discharge settings.
             string format = d.Type == "S" ? _formatPo : _formatDischarge;
-            string v = d.Type == "S" ? _poPrinter : _dischargePrinter;
+            string printer = d.Type == "S" ? _poPrinter : _dischargePrinter;
             // Only null falls back to the default printer. An empty value from Station.txt is
             // passed on as is.
-            if (v == null)
+            if (printer == null)
             {
-                v = _defaultPrinter;
+                printer = _defaultPrinter;
             }
-            string printer = v;
             bool screem = d.Type == "S" ? _poScreen : _DischargeScreen;
 
             var date = DateTime.Now;
