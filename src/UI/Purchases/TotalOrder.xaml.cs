@@ -382,7 +382,7 @@ namespace Ralvenor.UI.Purchases
             {
                 printer = _defaultPrinter;
             }
-            bool screem = d.Type == "S" ? _poScreen : _DischargeScreen;
+            bool screen = d.Type == "S" ? _poScreen : _DischargeScreen;
 
             var date = DateTime.Now;
             // The name is the format plus the day as yyyyMMdd. Two documents printed on the same
@@ -399,7 +399,7 @@ namespace Ralvenor.UI.Purchases
 
             var pr = new Ralvenor.Helpers.PrintHelper();
 
-            pr.ProcesarDocumentoPdf(@"temp/" + outputPdfPath, screem, printer, 1);
+            pr.ProcesarDocumentoPdf(@"temp/" + outputPdfPath, screen, printer, 1);
         }
 
         private bool CommitStock(string nro)
