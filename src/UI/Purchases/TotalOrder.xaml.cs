@@ -347,10 +347,10 @@ namespace Ralvenor.UI.Purchases
             if (confirmResult != MessageBoxResult.Yes)
                 return;
 
-            FileReader fhr = new FileReader();
+            FileReader fileReader = new FileReader();
 
             // The closing user is whatever text conf.txt holds.
-            string user = fhr.ReadTextFromFile("conf.txt");
+            string user = fileReader.ReadTextFromFile("conf.txt");
 
             // Llamar al servicio de cierre
             var success = DocService.CloseOrder(_originalOrder, itemsCierre, warehouse, user);
@@ -397,9 +397,9 @@ namespace Ralvenor.UI.Purchases
             rHelper.GenerarPdf(dbCnn.GetSQLConnectionString(), $"reports/{format}.frx", @"temp/" + outputPdfPath, parameters);
 
 
-            var pr = new Ralvenor.Helpers.PrintHelper();
+            var printHelper = new Ralvenor.Helpers.PrintHelper();
 
-            pr.ProcesarDocumentoPdf(@"temp/" + outputPdfPath, screen, printer, 1);
+            printHelper.ProcesarDocumentoPdf(@"temp/" + outputPdfPath, screen, printer, 1);
         }
 
         private bool CommitStock(string nro)
