@@ -176,15 +176,15 @@ namespace Ralvenor.UI.Purchases
         {
             // An exact code match normalises the box to the stored code. Otherwise MasterSearch
             // opens and reports the choice back through setCustomer.
-            var r = customersService.GetCustomersById(TbCustomer.Text);
+            var customer = customersService.GetCustomersById(TbCustomer.Text);
 
-            if (r.CustomerCode != null)
+            if (customer.CustomerCode != null)
             {
-                TbCustomer.Text = r.CustomerCode;
+                TbCustomer.Text = customer.CustomerCode;
             }
             else {
-                var item = new MasterSearch("Customers", TbCustomer.Text, this);
-                item.ShowDialog();
+                var search = new MasterSearch("Customers", TbCustomer.Text, this);
+                search.ShowDialog();
             }
         }
         private void CustomerKeyDown(object sender, KeyEventArgs e)
@@ -205,16 +205,16 @@ namespace Ralvenor.UI.Purchases
         {
             // Same flow as the customer search. A pick in MasterSearch comes back through
             // setWarehouse.
-            var r = warehouseService.GetWarehouseById(TbWarehouse.Text);
+            var warehouse = warehouseService.GetWarehouseById(TbWarehouse.Text);
 
-            if (r.WarehouseCode != null)
+            if (warehouse.WarehouseCode != null)
             {
-                TbWarehouse.Text = r.WarehouseCode;
+                TbWarehouse.Text = warehouse.WarehouseCode;
             }
             else
             {
-                var item = new MasterSearch("Warehouses", TbWarehouse.Text, this);
-                item.ShowDialog();
+                var search = new MasterSearch("Warehouses", TbWarehouse.Text, this);
+                search.ShowDialog();
             }
         }
 
