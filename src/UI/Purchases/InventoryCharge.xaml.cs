@@ -1010,7 +1010,6 @@ namespace Ralvenor.UI.Purchases
             {
                 printerToUse = _defaultPrinter;
             }
-            string printer = printerToUse;
 
             bool screen = d.Type == "S" ? _poScreen : _DischargeScreen;
 
@@ -1022,7 +1021,7 @@ namespace Ralvenor.UI.Purchases
             rHelper.GenerarPdf(dbCnn.GetSQLConnectionString(), "reports/" + formatToUse + ".frx", "temp/" + pdfName, new Dictionary<string, object> { { "DOC", d.Type + d.DocumentNumber } });
 
             PrintHelper printHelper = new PrintHelper();
-            printHelper.ProcesarDocumentoPdf("temp/" + pdfName, screen, printer, 1);
+            printHelper.ProcesarDocumentoPdf("temp/" + pdfName, screen, printerToUse, 1);
         }
 
         /// <summary>
