@@ -437,12 +437,12 @@ namespace Ralvenor.UI.Purchases
             }
         }
 
-        public string getCorrelative(string Type)
+        public string getCorrelative(string field)
         {
             // Only the first row is read. If no correlative row matches the field name, Rows[0]
             // throws, and the constructor is one of the callers.
-            DataTable getvalue = _dbOps.ExecuteQuery(ConnStr, "Select top 1 ValueInt as value from SACORRELSIS where fieldname = '" + Type?.Replace("'", "''") + "'");
-            int value = Convert.ToInt32(getvalue.Rows[0]["value"]);
+            DataTable correlative = _dbOps.ExecuteQuery(ConnStr, "Select top 1 ValueInt as value from SACORRELSIS where fieldname = '" + field?.Replace("'", "''") + "'");
+            int value = Convert.ToInt32(correlative.Rows[0]["value"]);
             // Numbers are zero-padded to eight digits, for example 42 becomes "00000042".
             // Documents are saved and printed under this text.
             txtNumeroCargo.Text = value.ToString("D8");
