@@ -99,10 +99,10 @@ namespace Ralvenor.UI.Purchases
             if (result == MessageBoxResult.Yes)
             {
                 string docNumber = SqlText(item.Info.DocumentNumber);
-                DatabaseOperations _dbO = new DatabaseOperations();
+                DatabaseOperations dbOps = new DatabaseOperations();
                 // One batch in one transaction: if any statement fails (or times out), XACT_ABORT
                 // rolls all back, so committed stock is never released without closing the order.
-                _dbO.ExecuteNonQuery(_cnStr, @"
+                dbOps.ExecuteNonQuery(_cnStr, @"
                         SET XACT_ABORT ON;
                         BEGIN TRANSACTION;
                         WITH

@@ -40,8 +40,8 @@ namespace Ralvenor.UI.Purchases
         private void Click_Save(object sender, RoutedEventArgs e)
         {
             DataBaseConnection dbCnn = new DataBaseConnection();
-            DatabaseOperations _dbo = new DatabaseOperations();
-            InventoryService _inventoryService = new InventoryService(
+            DatabaseOperations dbOps = new DatabaseOperations();
+            InventoryService inventoryService = new InventoryService(
                 new InventoryRepository(
                     new Infrastructure.Persistence.Implementation.InventoryDao(dbCnn.GetSQLConnectionString())
                     )
@@ -53,9 +53,9 @@ namespace Ralvenor.UI.Purchases
             // orden sigue pendiente, así que guardarla otra vez no descuenta dos veces.
             using (var scope = new TransactionScope())
             {
-                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAITEMOPI SET CANTIDADA = CANTIDAD WHERE NumeroD = '"+ docNumber + "' AND TipoOpI ='S'");
+                dbOps.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAITEMOPI SET CANTIDADA = CANTIDAD WHERE NumeroD = '"+ docNumber + "' AND TipoOpI ='S'");
 
-                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), @"
+                dbOps.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), @"
                         WITH
 	                        DOCS AS (
                         SELECT L.ComponentItemCode, SUM(I.Cantidad) AS Cnt, P.CodUbic2 FROM SAITEMOPI I
@@ -71,11 +71,11 @@ namespace Ralvenor.UI.Purchases
 
                 foreach( DocumentItems item in this.Items)
                 {
-                    _inventoryService.UpdateInventoryQuantity(item.Code, _documentItem.Info.WarehouseCode, item.Quantity);
+                    inventoryService.UpdateInventoryQuantity(item.Code, _documentItem.Info.WarehouseCode, item.Quantity);
                 }
 
 
-                _dbo.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAOPEI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; UPDATE SAITEMOPI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; ");
+                dbOps.ExecuteNonQuery(dbCnn.GetSQLConnectionString(), "UPDATE SAOPEI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; UPDATE SAITEMOPI SET TipoOpI = 'O' WHERE NumeroD = '" + docNumber + "' AND TipoOpI = 'S'; ");
                 scope.Complete();
             }
 
