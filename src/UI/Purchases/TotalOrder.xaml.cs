@@ -176,22 +176,22 @@ namespace Ralvenor.UI.Purchases
         {
             // An exact code match normalises the box to the stored code. Otherwise MasterSearch
             // opens and reports the choice back through setCustomer.
-            var r = customersService.GetCustomersById(TbCustomer.Text);
+            var customer = customersService.GetCustomersById(TbCustomer.Text);
 
-            if (r.CustomerCode != null)
+            if (customer.CustomerCode != null)
             {
-                TbCustomer.Text = r.CustomerCode;
+                TbCustomer.Text = customer.CustomerCode;
             }
             else {
-                var item = new MasterSearch("Customers", TbCustomer.Text, this);
-                item.ShowDialog();
+                var search = new MasterSearch("Customers", TbCustomer.Text, this);
+                search.ShowDialog();
             }
         }
-        private void CustomerKeyDown(object sender, KeyEventArgs ej)
+        private void CustomerKeyDown(object sender, KeyEventArgs e)
         {
-            if (ej.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
-                Click_SearchCustomer(sender, ej);
+                Click_SearchCustomer(sender, e);
             }
         }
 
@@ -205,24 +205,24 @@ namespace Ralvenor.UI.Purchases
         {
             // Same flow as the customer search. A pick in MasterSearch comes back through
             // setWarehouse.
-            var r = warehouseService.GetWarehouseById(TbWarehouse.Text);
+            var warehouse = warehouseService.GetWarehouseById(TbWarehouse.Text);
 
-            if (r.WarehouseCode != null)
+            if (warehouse.WarehouseCode != null)
             {
-                TbWarehouse.Text = r.WarehouseCode;
+                TbWarehouse.Text = warehouse.WarehouseCode;
             }
             else
             {
-                var item = new MasterSearch("Warehouses", TbWarehouse.Text, this);
-                item.ShowDialog();
+                var search = new MasterSearch("Warehouses", TbWarehouse.Text, this);
+                search.ShowDialog();
             }
         }
 
-        private void WarehouseKeyDown(object sender, KeyEventArgs ev)
+        private void WarehouseKeyDown(object sender, KeyEventArgs e)
         {
-            if (ev.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
-                Click_SearchWarehouse(sender, ev);
+                Click_SearchWarehouse(sender, e);
             }
 
             
@@ -347,10 +347,10 @@ namespace Ralvenor.UI.Purchases
             if (confirmResult != MessageBoxResult.Yes)
                 return;
 
-            FileReader fhr = new FileReader();
+            FileReader fileReader = new FileReader();
 
             // The closing user is whatever text conf.txt holds.
-            string user = fhr.ReadTextFromFile("conf.txt");
+            string user = fileReader.ReadTextFromFile("conf.txt");
 
             // Llamar al servicio de cierre
             var success = DocService.CloseOrder(_originalOrder, itemsCierre, warehouse, user);
@@ -375,15 +375,14 @@ namespace Ralvenor.UI.Purchases
             // Type "S" uses the production-order format, printer and screen flag. Every other type
             // uses the discharge settings.
             string format = d.Type == "S" ? _formatPo : _formatDischarge;
-            string v = d.Type == "S" ? _poPrinter : _dischargePrinter;
+            string printer = d.Type == "S" ? _poPrinter : _dischargePrinter;
             // Only null falls back to the default printer. An empty value from Station.txt is
             // passed on as is.
-            if (v == null)
+            if (printer == null)
             {
-                v = _defaultPrinter;
+                printer = _defaultPrinter;
             }
-            string printer = v;
-            bool screem = d.Type == "S" ? _poScreen : _DischargeScreen;
+            bool screen = d.Type == "S" ? _poScreen : _DischargeScreen;
 
             var date = DateTime.Now;
             // The name is the format plus the day as yyyyMMdd. Two documents printed on the same
@@ -398,9 +397,9 @@ namespace Ralvenor.UI.Purchases
             rHelper.GenerarPdf(dbCnn.GetSQLConnectionString(), $"reports/{format}.frx", @"temp/" + outputPdfPath, parameters);
 
 
-            var pr = new Ralvenor.Helpers.PrintHelper();
+            var printHelper = new Ralvenor.Helpers.PrintHelper();
 
-            pr.ProcesarDocumentoPdf(@"temp/" + outputPdfPath, screem, printer, 1);
+            printHelper.ProcesarDocumentoPdf(@"temp/" + outputPdfPath, screen, printer, 1);
         }
 
         private bool CommitStock(string nro)
