@@ -1,5 +1,5 @@
 // Stand-in for PdfiumViewer (the PDFium-based PDF renderer), which is not served: only the members
-// Ralvenor calls (src/UI/Reports/pdfviewerwindow.xaml.cs, src/UI/Master/pdfviewercontrol.xaml.cs).
+// Ralvenor calls (src/UI/Reports/pdfviewerwindow.xaml.cs, src/UI/Master/PDFViewer.xaml.cs).
 // A PDF renderer is not rebuilt: Load reads the page count and page sizes (in points) from the file
 // with iTextSharp.LGPLv2.Core's PdfReader, and Render draws blank white pages of those sizes.
 using System;

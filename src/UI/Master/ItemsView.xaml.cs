@@ -18,7 +18,7 @@ using System.Windows.Input;
 namespace Ralvenor.UI.Master
 {
     /// <summary>
-    /// Lógica de interacción para itemsview.xaml
+    /// Lógica de interacción para ItemsView.xaml
     /// </summary>
     public partial class ItemsView : Window, ISearchWindow
     {
