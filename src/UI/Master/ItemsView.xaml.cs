@@ -45,7 +45,7 @@ namespace Ralvenor.UI.Master
         InstanceRepository repoInstance;
         InstanceService serviceInstance;
 
-        RouteStepDao routeStepDap;
+        RouteStepDao routeStepDao;
         RouteStepRepository routeStepRepo;
         RouteStepService routeStepService;
 
@@ -97,8 +97,8 @@ namespace Ralvenor.UI.Master
             repoInstance = new InstanceRepository(daoInstance);
             serviceInstance = new InstanceService(repoInstance);
 
-            routeStepDap = new RouteStepDao(connStr);
-            routeStepRepo = new RouteStepRepository(routeStepDap);
+            routeStepDao = new RouteStepDao(connStr);
+            routeStepRepo = new RouteStepRepository(routeStepDao);
             routeStepService = new RouteStepService(routeStepRepo);
 
             // Initialize BOM service

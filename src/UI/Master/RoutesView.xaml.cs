@@ -23,7 +23,7 @@ namespace Ralvenor.UI.Master
         // Stored steps taken off with Quitar Paso; SaveRouteSteps deletes them.
         private readonly List<RouteStep> _removedSteps = new List<RouteStep>();
         private readonly string _connStr;
-        private RouteStepDao routeStepDap;
+        private RouteStepDao routeStepDao;
         private RouteStepRepository routeStepRepo;
         private RouteStepService routeStepService;
         private Ralvenor.Infrastructure.Persistence.Implementation.RouteDao routeDao;
@@ -43,8 +43,8 @@ namespace Ralvenor.UI.Master
             // Both the route and route-step services are built from the same connection string, so
             // they work against the same database.
             string conn = dbcnn.GetSQLConnectionString();
-            routeStepDap = new RouteStepDao(conn);
-            routeStepRepo = new RouteStepRepository(routeStepDap);
+            routeStepDao = new RouteStepDao(conn);
+            routeStepRepo = new RouteStepRepository(routeStepDao);
 
             routeStepService = new RouteStepService(routeStepRepo);
 
