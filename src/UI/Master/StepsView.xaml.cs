@@ -61,13 +61,13 @@ namespace Ralvenor.UI.Master
                 _selectedStep = seleccionado;
                 if (!_isEditing)
                 {
-                    ShowstepData(seleccionado);
+                    ShowStepData(seleccionado);
                     SetFieldsEnabled(false);
                 }
             }
         }
 
-        private void ShowstepData(Step step)
+        private void ShowStepData(Step step)
         {
             txtCodigo.Text = step.Code;
             txtDescripcion.Text = step.Description;
@@ -196,7 +196,7 @@ namespace Ralvenor.UI.Master
             if (result == MessageBoxResult.Yes)
             {
                 // The row is removed from the list only when DeleteStep succeeds.
-                if (!Deletestep(_selectedStep.Code)) return;
+                if (!DeleteStep(_selectedStep.Code)) return;
                 _StepList.Remove(_selectedStep);
                 btnSearch_Click(sender, e);
                 ClearFields();
@@ -204,7 +204,7 @@ namespace Ralvenor.UI.Master
             }
         }
 
-        private bool Deletestep(string code)
+        private bool DeleteStep(string code)
         {
             bool deleted = stepService.DeleteStep(code);
             if (deleted)
@@ -250,7 +250,7 @@ namespace Ralvenor.UI.Master
             {
                 Step step = new Step(codigo, descripcion, shortName: nombreCorto, processType: tipoProceso, baseTime: tiempoBase, batchCapacity: capacidadLote, timePerUnit: tiempoPorUnidad, unitOfMeasure: unidadMedida, workCenter: centroTrabajo, requiredOperators: operarios, isActive: activo, notes: notas);
 
-                int indice = Insertstep(step);
+                int indice = InsertStep(step);
                 // Only a positive value from InsertStep counts as success. The grid gets its own
                 // new Step instance built from the same values.
                 if (indice > 0)
@@ -273,7 +273,7 @@ namespace Ralvenor.UI.Master
                     MessageBox.Show("Error: no hay step seleccionado para modificar.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
-                bool actualizado = Updatestep(_selectedStep.Id, codigo, descripcion, nombreCorto, tipoProceso, tiempoBase, capacidadLote, tiempoPorUnidad, unidadMedida, centroTrabajo, operarios, activo, notas);
+                bool actualizado = UpdateStep(_selectedStep.Id, codigo, descripcion, nombreCorto, tipoProceso, tiempoBase, capacidadLote, tiempoPorUnidad, unidadMedida, centroTrabajo, operarios, activo, notas);
                 if (actualizado)
                 {
                     // The in-memory row is updated only after the database update reports success.
@@ -307,12 +307,12 @@ namespace Ralvenor.UI.Master
             MessageBox.Show("Datos guardados correctamente.", "Éxito", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
-        private int Insertstep(Step step)
+        private int InsertStep(Step step)
         {
             return stepService.InsertStep(step);
         }
 
-        private bool Updatestep(int id, string codigo, string descripcion, string nombreCorto, int tipoProceso, decimal tiempoBase, int capacidadLote, decimal tiempoPorUnidad, string unidadMedida, string centroTrabajo, int operarios, bool activo, string notas)
+        private bool UpdateStep(int id, string codigo, string descripcion, string nombreCorto, int tipoProceso, decimal tiempoBase, int capacidadLote, decimal tiempoPorUnidad, string unidadMedida, string centroTrabajo, int operarios, bool activo, string notas)
         {
             // The update sends a newly built Step from the form values; the id parameter is not
             // placed on it here.
