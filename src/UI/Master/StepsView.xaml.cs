@@ -255,10 +255,10 @@ namespace Ralvenor.UI.Master
                 // new Step instance built from the same values.
                 if (indice > 0)
                 {
-                    Step step2 = new Step(codigo, descripcion, shortName: nombreCorto, processType: tipoProceso, baseTime: tiempoBase, batchCapacity: capacidadLote, timePerUnit: tiempoPorUnidad, unitOfMeasure: unidadMedida, workCenter: centroTrabajo, requiredOperators: operarios, isActive: activo, notes: notas);
-                    _StepList.Add(step2);
+                    Step addedStep = new Step(codigo, descripcion, shortName: nombreCorto, processType: tipoProceso, baseTime: tiempoBase, batchCapacity: capacidadLote, timePerUnit: tiempoPorUnidad, unitOfMeasure: unidadMedida, workCenter: centroTrabajo, requiredOperators: operarios, isActive: activo, notes: notas);
+                    _StepList.Add(addedStep);
                     btnSearch_Click(sender, e);
-                    dgSteps.SelectedItem = step2;
+                    dgSteps.SelectedItem = addedStep;
                 }
                 else
                 {
