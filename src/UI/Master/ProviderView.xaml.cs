@@ -65,15 +65,15 @@ namespace Ralvenor.UI.Master
             // Binding is set once; later changes only clear and refill this same instance so the
             // grid stays attached.
             dgProviders.ItemsSource = filteredProviders;
-            LoadSampleData();
+            LoadProviders();
             RefreshGrid();
         }
 
 
         /// <summary>
-        /// Despite the name, this loads real rows from the service and replaces any cached list.
+        /// Loads the rows from the service and replaces any cached list.
         /// </summary>
-        private void LoadSampleData()
+        private void LoadProviders()
         {
             providers.Clear();
             var listaProveedores = service.GetAllProviders();
@@ -250,7 +250,7 @@ namespace Ralvenor.UI.Master
             // When the update is not stored, the list is read again so it shows what is stored.
             if (!service.UpdateProvider(selectedProvider))
             {
-                LoadSampleData();
+                LoadProviders();
                 RefreshGrid();
                 MessageBox.Show("Error al actualizar el proveedor", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
