@@ -63,7 +63,7 @@ namespace Ralvenor.UI.Master
         /// <summary>
         /// Only Return starts a search, so typing does not query the database on every keystroke.
         /// </summary>
-        private void txtSearch_KeyUp(object sender, KeyEventArgs e)
+        private void txtSearch_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key != Key.Return)
                 return;
