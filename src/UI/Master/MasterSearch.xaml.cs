@@ -21,7 +21,7 @@ namespace Ralvenor.UI.Master
     /// </summary>
     public partial class MasterSearch : Window, ISearchWindow
     {
-        object _item;
+        object _callback;
         string _Type;
         string connStr;
         private SearchConfigurationService _searchConfigService;
@@ -46,7 +46,7 @@ namespace Ralvenor.UI.Master
             // below. Later searches read _Type.
             GetData(Type, SearchName);
             txtSearch.Text = SearchName;
-            _item = callback;
+            _callback = callback;
             _Type = Type;
         }
       
@@ -157,17 +157,17 @@ namespace Ralvenor.UI.Master
             var Dao = new UsersDao(connStr);
             var Repository = new UsersRepository(Dao);
             var Service = new UsersService(Repository);
-            List<Users> Objlist = new List<Users>();
+            List<Users> users = new List<Users>();
             if (SearchName.Length > 0)
             {
-                Objlist = Service.GetUsersByName(SearchName);
+                users = Service.GetUsersByName(SearchName);
             }
             else
             {
-                Objlist = Service.GetUsers();
+                users = Service.GetUsers();
             }
 
-            var items = Objlist.Select(a => new ItemDataGrid
+            var items = users.Select(a => new ItemDataGrid
             {
                 Code = a.UserCode,
                 Description = a.UserName
@@ -202,17 +202,17 @@ namespace Ralvenor.UI.Master
 
         public List<ItemDataGrid> GetSellers(string SearchName)
         {
-            var customerDao = new SellerDao(connStr);
-            var customerRepository = new SellerRepository(customerDao);
-            var customerService = new SellerService(customerRepository);
+            var sellerDao = new SellerDao(connStr);
+            var sellerRepository = new SellerRepository(sellerDao);
+            var sellerService = new SellerService(sellerRepository);
             List<Ralvenor.Infrastructure.Models.Seller> Seller = new List<Ralvenor.Infrastructure.Models.Seller>();
             if (SearchName.Length > 0)
             {
-                Seller = customerService.GetSellerByName(SearchName);
+                Seller = sellerService.GetSellerByName(SearchName);
             }
             else
             {
-                Seller = customerService.GetAllSeller();
+                Seller = sellerService.GetAllSeller();
             }
             var items = Seller.Select(a => new ItemDataGrid
             {
@@ -226,17 +226,17 @@ namespace Ralvenor.UI.Master
 
         public List<ItemDataGrid> GetProviders(string SearchName)
         {
-            var customerDao = new ProviderDao(connStr);
-            var customerRepository = new ProviderRepository(customerDao);
-            var customerService = new ProviderService(customerRepository);
+            var providerDao = new ProviderDao(connStr);
+            var providerRepository = new ProviderRepository(providerDao);
+            var providerService = new ProviderService(providerRepository);
             List<Providers> Providers = new List<Providers>();
             if (SearchName.Length > 0)
             {
-                Providers = customerService.GetProvidersByName(SearchName);
+                Providers = providerService.GetProvidersByName(SearchName);
             }
             else
             {
-                Providers = customerService.GetAllProviders();
+                Providers = providerService.GetAllProviders();
             }
             var items = Providers.Select(a => new ItemDataGrid
             {
@@ -249,17 +249,17 @@ namespace Ralvenor.UI.Master
         }
         public List<ItemDataGrid> GetInstance(string SearchName)
         {
-            var customerDao = new InstanceDao(connStr);
-            var customerRepository = new InstanceRepository(customerDao);
-            var customerService = new InstanceService(customerRepository);
+            var instanceDao = new InstanceDao(connStr);
+            var instanceRepository = new InstanceRepository(instanceDao);
+            var instanceService = new InstanceService(instanceRepository);
             List<Instances> Instance = new List<Instances>();
             if (SearchName.Length > 0)
             {
-                Instance = customerService.GetInstancesByName(SearchName);
+                Instance = instanceService.GetInstancesByName(SearchName);
             }
             else
             {
-                Instance = customerService.GetAllInstances();
+                Instance = instanceService.GetAllInstances();
             }
             // The numeric id is turned into a string to fit the Code column.
             var items = Instance.Select(a => new ItemDataGrid
@@ -274,21 +274,21 @@ namespace Ralvenor.UI.Master
 
         public List<ItemDataGrid> GetRef(string SearchName)
         {
-            var customerDao = new InstanceDao(connStr);
-            var customerRepository = new InstanceRepository(customerDao);
-            var customerService = new InstanceService(customerRepository);
-            List<string> Instance = new List<string>();
+            var instanceDao = new InstanceDao(connStr);
+            var instanceRepository = new InstanceRepository(instanceDao);
+            var instanceService = new InstanceService(instanceRepository);
+            List<string> refs = new List<string>();
             if (SearchName.Length > 0)
             {
-                Instance = customerService.GetRefByName(SearchName);
+                refs = instanceService.GetRefByName(SearchName);
             }
             else
             {
-                Instance = customerService.GetAllRef();
+                refs = instanceService.GetAllRef();
             }
             // Ref entries are plain strings, so Code and Description hold the same value. For
             // example, "A1" shows as "A1 | A1".
-            var items = Instance.Select(a => new ItemDataGrid
+            var items = refs.Select(a => new ItemDataGrid
             {
                 Code = a.ToString(),
                 Description = a.ToString()
@@ -314,7 +314,7 @@ namespace Ralvenor.UI.Master
                 SelectedCode = selected.Code;
                 SelectedDescription = selected.Description;
                 // Si el callback es null, solo retornar el resultado (patrón moderno)
-                if (_item == null)
+                if (_callback == null)
                 {
                     // WPF only allows DialogResult when the window was opened with ShowDialog.
                     // Otherwise setting it throws InvalidOperationException.
@@ -338,7 +338,7 @@ namespace Ralvenor.UI.Master
         {
             // A callback that does not implement IitemsSearch receives nothing, but the window
             // still closes.
-            if (_item is IitemsSearch item)
+            if (_callback is IitemsSearch item)
             {
                 // This switches on the same type strings as GetData. A new type added there needs
                 // a matching case here, or it falls to the default setter.
