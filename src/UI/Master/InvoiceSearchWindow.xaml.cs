@@ -208,7 +208,7 @@ namespace Ralvenor.UI.Master
             }
         }
 
-        private void TxtSearch_Click(object sender, RoutedEventArgs e)
+        private void BtnSearch_Click(object sender, RoutedEventArgs e)
         {
             LoadDocuments(TxtQuickSearch.Text);
         }
