@@ -215,10 +215,10 @@ namespace Ralvenor.UI.Master
                     {
                         // With a Search owner the chosen item is pushed to it through GetItem and
                         // the window closes without a DialogResult.
-                        Search? g = _search as Search;
-                        if (g != null)
+                        Search? searchOwner = _search as Search;
+                        if (searchOwner != null)
                         {
-                            g.GetItem(item);
+                            searchOwner.GetItem(item);
                         }
                         Close();
                     }
@@ -395,10 +395,10 @@ namespace Ralvenor.UI.Master
                         }
                         else
                         {
-                            Search? g = _search as Search;
-                            if (g != null)
+                            Search? searchOwner = _search as Search;
+                            if (searchOwner != null)
                             {
-                                g.GetItem(item);
+                                searchOwner.GetItem(item);
                             }
                             Close();
                         }
