@@ -76,7 +76,7 @@ namespace Ralvenor.UI.Master
             InitializeComponent();
             _filter = filter;
 
-            // 1. Initialize Data and DB
+            // Initialize Data and DB
             _availableRoutes = new List<Ralvenor.Models.Route>();
 
             DataBaseConnection dBConn = new DataBaseConnection();
@@ -116,7 +116,7 @@ namespace Ralvenor.UI.Master
 
             _currentBOM = new ObservableCollection<ItemBOM>();
 
-            // 2. Load Items (Async logic will handle initial selection)
+            // Load Items (Async logic will handle initial selection)
             GetItems(SearchName);
 
             TraversalRequest request = new TraversalRequest(FocusNavigationDirection.Next);
@@ -262,7 +262,7 @@ namespace Ralvenor.UI.Master
             // Asignar al DataGrid
             dgItems.ItemsSource = itemsParaGrid;
 
-            // 4. Set the DataGrid's selection and focus (as requested)
+            // Set the DataGrid's selection and focus
             await Task.Delay(100); // Mantenemos el delay breve para que la UI se renderice
 
             await this.Dispatcher.InvokeAsync(() =>
@@ -353,7 +353,7 @@ namespace Ralvenor.UI.Master
 
                     if (result == MessageBoxResult.Yes)
                     {
-                        // 1. Delete the item, then its QuantitiesItems records in SQL Server
+                        // Delete the item, then its QuantitiesItems records in SQL Server
                         service.DeleteItemsById(selectedItem.Code);
 
                         foreach (var itemQ in dgExistencia.Items)
