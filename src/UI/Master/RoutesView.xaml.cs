@@ -385,8 +385,7 @@ namespace Ralvenor.UI.Master
                 }
 
                 // Abrir diálogo de selección de pasos
-                var stepService = routeStepService;
-                var dialog = new StepSelectorDialog(stepService);
+                var dialog = new StepSelectorDialog(routeStepService);
                 // A step is added only when the dialog was accepted and actually returned a
                 // selection.
                 if (dialog.ShowDialog() == true && dialog.SelectedStep != null)
