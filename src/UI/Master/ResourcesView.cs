@@ -71,7 +71,7 @@ namespace Ralvenor.UI.Master
             btnBorrar = (Button)window.FindName("btnBorrar");
             btnGuardar = (Button)window.FindName("btnGuardar");
 
-            _connectionString = dbCnn.GetSQLConnectionString(); ;
+            _connectionString = dbCnn.GetSQLConnectionString();
 
             // Suscribir eventos
             dgOperarios.SelectionChanged += dgOperarios_SelectionChanged;
