@@ -143,13 +143,11 @@ namespace Ralvenor.UI.Master
        
             // This maps to the shared Code/Description shape so that one grid layout serves every
             // type.
-            var items = warehouses.Select(a => new ItemDataGrid
+            return warehouses.Select(a => new ItemDataGrid
             {
                 Code = a.WarehouseCode,
                 Description = a.Description
             }).ToList();
-            
-            return items;
 
         }
         public List<ItemDataGrid> GetUsers(string SearchName)
@@ -167,13 +165,11 @@ namespace Ralvenor.UI.Master
                 users = Service.GetUsers();
             }
 
-            var items = users.Select(a => new ItemDataGrid
+            return users.Select(a => new ItemDataGrid
             {
                 Code = a.UserCode,
                 Description = a.UserName
             }).ToList();
-
-            return items;
 
         }
         public List<ItemDataGrid> GetCustomers(string SearchName)
@@ -190,13 +186,11 @@ namespace Ralvenor.UI.Master
             {
                 customers = customerService.GetAllCustomers();
             }
-            var items = customers.Select(a => new ItemDataGrid
+            return customers.Select(a => new ItemDataGrid
             {
                 Code = a.CustomerCode,
                 Description = a.Name
             }).ToList();
-
-            return items;
 
         }
 
@@ -214,13 +208,11 @@ namespace Ralvenor.UI.Master
             {
                 Seller = sellerService.GetAllSeller();
             }
-            var items = Seller.Select(a => new ItemDataGrid
+            return Seller.Select(a => new ItemDataGrid
             {
                 Code = a.SellerCode,
                 Description = a.Name
             }).ToList();
-
-            return items;
 
         }
 
@@ -238,13 +230,11 @@ namespace Ralvenor.UI.Master
             {
                 Providers = providerService.GetAllProviders();
             }
-            var items = Providers.Select(a => new ItemDataGrid
+            return Providers.Select(a => new ItemDataGrid
             {
                 Code = a.ProviderCode.ToString(),
                 Description = a.Name
             }).ToList();
-
-            return items;
 
         }
         public List<ItemDataGrid> GetInstance(string SearchName)
@@ -262,13 +252,11 @@ namespace Ralvenor.UI.Master
                 Instance = instanceService.GetAllInstances();
             }
             // The numeric id is turned into a string to fit the Code column.
-            var items = Instance.Select(a => new ItemDataGrid
+            return Instance.Select(a => new ItemDataGrid
             {
                 Code = a.IdInstance.ToString(),
                 Description = a.NameInstance
             }).ToList();
-
-            return items;
 
         }
 
@@ -288,13 +276,11 @@ namespace Ralvenor.UI.Master
             }
             // Ref entries are plain strings, so Code and Description hold the same value. For
             // example, "A1" shows as "A1 | A1".
-            var items = refs.Select(a => new ItemDataGrid
+            return refs.Select(a => new ItemDataGrid
             {
                 Code = a.ToString(),
                 Description = a.ToString()
             }).ToList();
-
-            return items;
 
         }
         private void dgMaster_MouseDoubleClick(object sender, MouseButtonEventArgs e)
