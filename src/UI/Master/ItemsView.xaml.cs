@@ -18,7 +18,7 @@ using System.Windows.Input;
 namespace Ralvenor.UI.Master
 {
     /// <summary>
-    /// Lógica de interacción para itemsview.xaml
+    /// Lógica de interacción para ItemsView.xaml
     /// </summary>
     public partial class ItemsView : Window, ISearchWindow
     {
@@ -45,7 +45,7 @@ namespace Ralvenor.UI.Master
         InstanceRepository repoInstance;
         InstanceService serviceInstance;
 
-        RouteStepDao routeStepDap;
+        RouteStepDao routeStepDao;
         RouteStepRepository routeStepRepo;
         RouteStepService routeStepService;
 
@@ -76,7 +76,7 @@ namespace Ralvenor.UI.Master
             InitializeComponent();
             _filter = filter;
 
-            // 1. Initialize Data and DB
+            // Initialize Data and DB
             _availableRoutes = new List<Ralvenor.Models.Route>();
 
             DataBaseConnection dBConn = new DataBaseConnection();
@@ -97,8 +97,8 @@ namespace Ralvenor.UI.Master
             repoInstance = new InstanceRepository(daoInstance);
             serviceInstance = new InstanceService(repoInstance);
 
-            routeStepDap = new RouteStepDao(connStr);
-            routeStepRepo = new RouteStepRepository(routeStepDap);
+            routeStepDao = new RouteStepDao(connStr);
+            routeStepRepo = new RouteStepRepository(routeStepDao);
             routeStepService = new RouteStepService(routeStepRepo);
 
             // Initialize BOM service
@@ -116,7 +116,7 @@ namespace Ralvenor.UI.Master
 
             _currentBOM = new ObservableCollection<ItemBOM>();
 
-            // 2. Load Items (Async logic will handle initial selection)
+            // Load Items (Async logic will handle initial selection)
             GetItems(SearchName);
 
             TraversalRequest request = new TraversalRequest(FocusNavigationDirection.Next);
@@ -215,10 +215,10 @@ namespace Ralvenor.UI.Master
                     {
                         // With a Search owner the chosen item is pushed to it through GetItem and
                         // the window closes without a DialogResult.
-                        Search? g = _search as Search;
-                        if (g != null)
+                        Search? searchOwner = _search as Search;
+                        if (searchOwner != null)
                         {
-                            g.GetItem(item);
+                            searchOwner.GetItem(item);
                         }
                         Close();
                     }
@@ -262,7 +262,7 @@ namespace Ralvenor.UI.Master
             // Asignar al DataGrid
             dgItems.ItemsSource = itemsParaGrid;
 
-            // 4. Set the DataGrid's selection and focus (as requested)
+            // Set the DataGrid's selection and focus
             await Task.Delay(100); // Mantenemos el delay breve para que la UI se renderice
 
             await this.Dispatcher.InvokeAsync(() =>
@@ -353,7 +353,7 @@ namespace Ralvenor.UI.Master
 
                     if (result == MessageBoxResult.Yes)
                     {
-                        // 1. Delete the item, then its QuantitiesItems records in SQL Server
+                        // Delete the item, then its QuantitiesItems records in SQL Server
                         service.DeleteItemsById(selectedItem.Code);
 
                         foreach (var itemQ in dgExistencia.Items)
@@ -395,10 +395,10 @@ namespace Ralvenor.UI.Master
                         }
                         else
                         {
-                            Search? g = _search as Search;
-                            if (g != null)
+                            Search? searchOwner = _search as Search;
+                            if (searchOwner != null)
                             {
-                                g.GetItem(item);
+                                searchOwner.GetItem(item);
                             }
                             Close();
                         }
